@@ -19,10 +19,10 @@ namespace DrugSuperviseAPI
         private static readonly string thisVersion = "1.3.1";
         /// <summary>
         /// Every request goes to this host, port and path; only the service name and the JSON body
-        /// change between calls.
+        /// change between calls. The settings PlatformIp and PlatformPort may point them elsewhere.
         /// </summary>
-        private static string ipcode = "203.0.113.10";
-        private static int port = 80;
+        private static string ipcode = System.Configuration.ConfigurationManager.AppSettings["PlatformIp"] ?? "203.0.113.10";
+        private static int port = Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["PlatformPort"] ?? "80");
         private static string url = "/requestEntrance";
 
         /// <summary>
@@ -301,7 +301,7 @@ namespace DrugSuperviseAPI
 
                 // The native buffer is released only after it has been copied into a managed
                 // string.
-                PiatsInterface.FreeMem((int)inBuf);
+                PiatsInterface.FreeMem(inBuf);
 
             }
             return resultData;
@@ -383,7 +383,7 @@ namespace DrugSuperviseAPI
                 resultData = Helper.PtrToStrUTF8(inBuf);
 
                 // No null check on inBuf here, unlike DoAction.
-                PiatsInterface.FreeMem((int)inBuf);
+                PiatsInterface.FreeMem(inBuf);
 
             }
             return resultData;
@@ -426,7 +426,7 @@ namespace DrugSuperviseAPI
                     if (inBuf != IntPtr.Zero)
                     {
                         resultData = Helper.PtrToStrUTF8(inBuf);
-                        PiatsInterface.FreeMem((int)inBuf);
+                        PiatsInterface.FreeMem(inBuf);
                         Helper.RetJsonMessage _retMessage = new Helper.RetJsonMessage(resultData);
                         // Codes 1209 and 1202 trigger key activation followed by one recursive
                         // retry. The activation call itself is excluded so it does not loop.

@@ -4,10 +4,24 @@ using System.Text;
 namespace DrugSuperviseAPI
 {
     /// <summary>
-    /// Decryption for uploaded bill files. The output is limited to the 1 MiB buffer.
+    /// Encryption and decryption for uploaded bill files. The output is limited to the 1 MiB buffer.
     /// </summary>
     public class CryptTool
     {
+        public static int Encrypt(string sData, string key, ref string rData)
+        {
+            byte[] bsData = Encoding.UTF8.GetBytes(sData);
+            byte[] bKey = Encoding.UTF8.GetBytes(key);
+            byte[] bRData = new byte[1024 * 1024];
+
+            Int32 iCount = 0;
+
+            int ret = PiatsInterface.Encrypt(bsData, bKey, bRData, ref iCount);
+
+            rData = Encoding.UTF8.GetString(SubByte(bRData, iCount));
+
+            return ret;
+        }
         public static int Decrypt(string sData, string key, ref string rData)
         {
 

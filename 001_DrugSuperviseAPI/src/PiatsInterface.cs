@@ -46,12 +46,8 @@ namespace DrugSuperviseAPI
         [DllImport("PiatsInterface.dll")]
         public static extern int GetLastError();
 
-        /// <summary>
-        /// Takes the pointer as int, so callers cast IntPtr to int. On a 64-bit process that cast
-        /// throws OverflowException when the address does not fit in 32 bits.
-        /// </summary>
         [DllImport("PiatsInterface.dll")]
-        public static extern int FreeMem(int p);
+        public static extern int FreeMem(IntPtr p);
 
         /// <summary>
         /// Returns a native-allocated, zero-terminated UTF-8 buffer that the caller must release

@@ -80,7 +80,7 @@ namespace EVTARIA.Service.MultiMix.Server
                             _isInit = 1;
                             DrugSuperviseManager.FL_Command(
                     functionName, indata,
-                    ref outdata, ref retCode);
+                    out outdata, out retCode);
 
                             JObject jo = (JObject)JsonConvert.DeserializeObject(outdata);
                             string UKEY_ID = "", DEV_NAME = "";
@@ -142,7 +142,7 @@ namespace EVTARIA.Service.MultiMix.Server
                 {
                     DrugSuperviseManager.FL_Command(
         functionName, indata,
-        ref outdata, ref retCode);
+        out outdata, out retCode);
 
                     return new MemoryStream(Encoding.UTF8.GetBytes(outdata));   //成功返回业务数据
 

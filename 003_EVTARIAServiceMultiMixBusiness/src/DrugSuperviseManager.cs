@@ -1582,12 +1582,57 @@ namespace EVTARIA.Service.MultiMix.Business
             msg = msg.Replace(Environment.NewLine, "");
             return msg;
         }
+        /// <summary>
+        /// 升级服务地址，配置项 UpdateServiceUrl 可改
+        /// </summary>
+        private static readonly string UpdateServiceUrl = System.Configuration.ConfigurationManager.AppSettings["UpdateServiceUrl"] ?? "http://updates.example/AutoUpdate/UpdateService.asmx";
         public static void ClearUkeyNoDownInfo(string uKeyNo)
         {
             // Plain HTTP GET form of the ClearUkeyNoDownInfo call that actSKEY makes through
             // UpdateServiceSoapClient; the key number goes in the ZxUCerNo query value, the reply
             // is discarded and WebClient errors reach the caller.
-            string url = "http://updates.example/AutoUpdate/UpdateService.asmx/ClearUkeyNoDownInfo?ZxUCerNo=" + uKeyNo;
+            string url = UpdateServiceUrl + "/ClearUkeyNoDownInfo?ZxUCerNo=" + uKeyNo;
+            WebClient wc = new WebClient();
+            wc.DownloadString(url);
+        }
+        /// <summary>
+        /// 是否为经过数字证书访问监管平台的功能
+        /// </summary>
+        /// <param name="functionName">功能名称</param>
+        public static bool IsZxFunction(string functionName)
+        {
+            switch (functionName)
+            {
+                case "queryMyEntPartnerList":
+                case "synMyEntPartnerList":
+                case "queryMyEntDetailInfo":
+                case "queryAllEntPartnerList":
+                case "queryMyEntPartnerDetail":
+                case "modMyEntPartner":
+                case "deleteMyEntPartner":
+                case "uploadInOutBillInfo":
+                case "queryDrugInfoFromBillCode":
+                case "uploadInOutBillInfoAgain":
+                case "queryUperEntChkOutInfoWithCode":
+                case "queryUperEntChkOutInfoList":
+                case "queryCodeRelationFromBillCode":
+                case "queryDrugInfoFromCodeList":
+                case "queryCodeRelationFromOneCode":
+                case "queryDrugProductList":
+                case "synDrugProductList":
+                case "synDrugDifferentList":
+                case "GetUkeyNo":
+                    return true;
+            }
+            return false;
+        }
+        /// <summary>
+        /// 记录证书已正常使用，GET 形式的 SaveCertificateState
+        /// </summary>
+        /// <param name="uKeyNo">x证书编号</param>
+        public static void SaveCertificateState(string uKeyNo)
+        {
+            string url = UpdateServiceUrl + "/SaveCertificateState?ZxUCerNo=" + uKeyNo;
             WebClient wc = new WebClient();
             wc.DownloadString(url);
         }
@@ -1604,7 +1649,7 @@ namespace EVTARIA.Service.MultiMix.Business
             try
             {
                 //下载URL
-              string url = "http://updates.example/AutoUpdate/UpdateService.asmx/DownLoadCertificate?ZxUCerNo=" + ukeyNo;
+              string url = UpdateServiceUrl + "/DownLoadCertificate?ZxUCerNo=" + ukeyNo;
                 //日志打印开始
               tl.CreatLog("-------------------------------------开始下载文件证书-------------------------------------：" + Environment.NewLine + "下载请求：" + url + Environment.NewLine + Environment.NewLine);
               
@@ -1703,8 +1748,8 @@ namespace EVTARIA.Service.MultiMix.Business
             string dirpath = string.Empty;//上报文件名称
 
             // GetHashCode of an enum value returns its underlying integer, so this compares
-            // entType with the numeric value of _EntType.企业.
-            if (entType == EVTARIA.Service.MultiMix.Model._EntType.企业.GetHashCode())
+            // entType with the numeric value of _EntType.医疗单位.
+            if (entType == EVTARIA.Service.MultiMix.Model._EntType.医疗单位.GetHashCode())
             {
                 if (!Directory.Exists(disk + "/XMLTempletUpload"))
                 {

@@ -85,14 +85,22 @@ namespace EVTARIA.Service.MultiMix.Server
             UriTemplateMatch match = template.Match(baseAddress, message.Headers.To);
             parameters[0] = match.BoundVariables["functionName"];
             parameters[1] = match.BoundVariables["indata"];
-            byte[] body = new byte[0];
-            if (!message.IsEmpty)
+            // Mono 的原始消息直接带有请求体 Stream，.NET 的原始消息体为 <Binary> 元素
+            System.Reflection.PropertyInfo streamProperty = message.GetType().GetProperty("Stream");
+            if (message.IsEmpty)
+            {
+                parameters[2] = new MemoryStream();
+            }
+            else if (streamProperty != null)
+            {
+                parameters[2] = streamProperty.GetValue(message, null);
+            }
+            else
             {
                 System.Xml.XmlDictionaryReader reader = message.GetReaderAtBodyContents();
                 reader.ReadStartElement("Binary");
-                body = reader.ReadContentAsBase64();
+                parameters[2] = new MemoryStream(reader.ReadContentAsBase64());
             }
-            parameters[2] = new MemoryStream(body);
         }
 
         public Message SerializeReply(MessageVersion messageVersion, object[] parameters, object result)

@@ -53,7 +53,7 @@ namespace DrugSupervise.Tests
             FormUrlEncodedContent form = new FormUrlEncodedContent(new Dictionary<string, string> { { "functionName", "ServiceTest" }, { "indata", "{}" } });
             string byPost = client.PostAsync(BaseUrl, form).Result.Content.ReadAsStringAsync().Result;
 
-            Assert.NotNull(JObject.Parse(byGet)["retCode"]);
+            Assert.Equal("1000", JObject.Parse(byGet)["retCode"].ToString());
             Assert.Equal(byGet, byPost);
         }
     }

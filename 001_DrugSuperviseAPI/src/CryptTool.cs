@@ -8,21 +8,17 @@ namespace DrugSuperviseAPI
     /// </summary>
     public class CryptTool
     {
+        private delegate int CryptFunction(byte[] bSData, byte[] bKey, byte[] bRData, ref Int32 iRDataLen);
+
         public static int Encrypt(string sData, string key, ref string rData)
         {
-            byte[] bsData = Encoding.UTF8.GetBytes(sData);
-            byte[] bKey = Encoding.UTF8.GetBytes(key);
-            byte[] bRData = new byte[1024 * 1024];
-
-            Int32 iCount = 0;
-
-            int ret = PiatsInterface.Encrypt(bsData, bKey, bRData, ref iCount);
-
-            rData = Encoding.UTF8.GetString(SubByte(bRData, iCount));
-
-            return ret;
+            return Crypt(PiatsInterface.Encrypt, sData, key, ref rData);
         }
         public static int Decrypt(string sData, string key, ref string rData)
+        {
+            return Crypt(PiatsInterface.Decrypt, sData, key, ref rData);
+        }
+        private static int Crypt(CryptFunction function, string sData, string key, ref string rData)
         {
 
             byte[] bsData = Encoding.UTF8.GetBytes(sData);
@@ -32,7 +28,7 @@ namespace DrugSuperviseAPI
 
             Int32 iCount = 0;
 
-            int ret = PiatsInterface.Decrypt(bsData, bKey, bRData, ref iCount);
+            int ret = function(bsData, bKey, bRData, ref iCount);
 
             rData = Encoding.UTF8.GetString(SubByte(bRData, iCount));
           

@@ -1,7 +1,10 @@
 /* Stand-in for the maker's native key library (PiatsInterface.dll / CPiatsClient.dll).
- * Not the real device: key passwords and numbers come from stubs/keys.txt, Encrypt/Decrypt
+ * Not the real device: key passwords and numbers come from stubs/keys.txt, the file
+ * certificate number from PiatsHttpPfxSign.pfx as the update service wrote it, Encrypt/Decrypt
  * are a reversible XOR with the key written as hex, and the HTTP calls POST the JSON to the
- * given host, port and path with the service name and token as headers. */
+ * given host, port and path with the service name and token as headers.
+ * The C# hands each string over as a byte[] with neither a length nor a terminating zero; under
+ * Mono the array's length sits in the word before its first element, which arg() reads. */
 #define _GNU_SOURCE
 #include <arpa/inet.h>
 #include <dlfcn.h>
@@ -13,36 +16,55 @@
 #include <unistd.h>
 
 #define WRONG_PASSWORD 940598213
+#define NO_CERTIFICATE 1433
+#define CERTIFICATE_FAILED 1435
 
 static char ukey[64], skey[64];
 static int last_error;
 
-/* keys.txt beside this library. */
-static const char *keys_file(void)
+/* A file beside this library. */
+static const char *beside(const char *name)
 {
     static char path[4096];
     Dl_info info;
     char *slash;
-    dladdr((void *)keys_file, &info);
-    snprintf(path, sizeof path - 16, "%s", info.dli_fname);
+    dladdr((void *)beside, &info);
+    snprintf(path, sizeof path - 32, "%s", info.dli_fname);
     slash = strrchr(path, '/');
-    strcpy(slash ? slash + 1 : path, "keys.txt");
+    strcpy(slash ? slash + 1 : path, name);
     return path;
 }
 
+/* The file certificate number; 0 when the certificate has been downloaded. */
+static int read_certificate(char *s)
+{
+    FILE *f = fopen(beside("PiatsHttpPfxSign.pfx"), "r");
+    int found;
+    if (!f) return -1;
+    found = fscanf(f, "%63s", s) == 1;
+    fclose(f);
+    return found ? 0 : -1;
+}
+
 /* Finds the key line for the password; 0 when found. */
-static int find_key(const char *password, char *u, char *s)
+static int find_key(const char *password, char *u)
 {
     char line[256], pw[64];
-    FILE *f = fopen(keys_file(), "r");
+    FILE *f = fopen(beside("keys.txt"), "r");
     if (!f) return -1;
     while (fgets(line, sizeof line, f))
-        if (line[0] != '#' && sscanf(line, "%63s %63s %63s", pw, u, s) == 3 && strcmp(pw, password) == 0) {
+        if (line[0] != '#' && sscanf(line, "%63s %63s", pw, u) == 2 && strcmp(pw, password) == 0) {
             fclose(f);
             return 0;
         }
     fclose(f);
     return WRONG_PASSWORD;
+}
+
+/* A zero-terminated copy of a byte[] argument; free it after use. */
+static char *arg(const char *p)
+{
+    return strndup(p, ((const size_t *)p)[-1]);
 }
 
 static void put(const char *text, char *buf, int *len)
@@ -53,12 +75,17 @@ static void put(const char *text, char *buf, int *len)
 
 int Init(const char *ukey_password, const char *skey_password, char *ucode, int *ulen, char *scode, int *slen, char *err, int *errlen)
 {
-    char u[64], s[64];
-    int ret = find_key(ukey_password, u, s);
+    char u[64], s[64], *password = arg(ukey_password);
+    int ret = find_key(password, u);
+    free(password);
     *ulen = *slen = *errlen = 0;
     if (ret != 0) {
         put("key password refused", err, errlen);
         return last_error = ret;
+    }
+    if (read_certificate(s) != 0) {
+        put("file certificate PiatsHttpPfxSign.pfx not downloaded", err, errlen);
+        return last_error = NO_CERTIFICATE;
     }
     strcpy(ukey, u);
     strcpy(skey, s);
@@ -69,8 +96,9 @@ int Init(const char *ukey_password, const char *skey_password, char *ucode, int 
 
 int GetUkeyNo(const char *password, char *code, int *len, char *err, int *errlen)
 {
-    char u[64], s[64];
-    int ret = find_key(password, u, s);
+    char u[64], *text = arg(password);
+    int ret = find_key(text, u);
+    free(text);
     *len = *errlen = 0;
     if (ret != 0) put("key password refused", err, errlen); else put(u, code, len);
     return ret;
@@ -83,16 +111,19 @@ int InitUkey(const char *password, char *code, int *len, char *err, int *errlen)
 
 int InitSkey(const char *password, char *code, int *len, char *err, int *errlen)
 {
-    char u[64], s[64];
-    int ret = find_key(password, u, s);
+    char s[64];
     *len = *errlen = 0;
-    if (ret != 0) put("key password refused", err, errlen); else put(s, code, len);
-    return ret;
+    if (read_certificate(s) != 0) {
+        put("file certificate PiatsHttpPfxSign.pfx not downloaded", err, errlen);
+        return CERTIFICATE_FAILED;
+    }
+    put(s, code, len);
+    return 0;
 }
 
 int Encrypt(const char *data, const char *key, char *out, int *len)
 {
-    size_t n = strlen(data), k = strlen(key), i;
+    size_t n = ((const size_t *)data)[-1], k = strnlen(key, ((const size_t *)key)[-1]), i;
     if (k == 0) return -1;
     for (i = 0; i < n; i++)
         sprintf(out + 2 * i, "%02x", (unsigned char)(data[i] ^ key[i % k]));
@@ -102,7 +133,7 @@ int Encrypt(const char *data, const char *key, char *out, int *len)
 
 int Decrypt(const char *data, const char *key, char *out, int *len)
 {
-    size_t n = strlen(data) / 2, k = strlen(key), i;
+    size_t n = ((const size_t *)data)[-1] / 2, k = strnlen(key, ((const size_t *)key)[-1]), i;
     unsigned int b;
     if (k == 0) return -1;
     for (i = 0; i < n; i++) {
@@ -154,19 +185,32 @@ static char *post(const char *host, int port, const char *path, const char *json
     return body;
 }
 
+/* post() with zero-terminated copies of the byte[] arguments. */
+static char *post_args(const char *host, int port, const char *path, const char *json, const char *service, const char *token)
+{
+    char *h = arg(host), *p = arg(path), *j = arg(json), *s = arg(service), *t = token ? arg(token) : strdup("");
+    char *reply = post(h, port, p, j, s, t);
+    free(h);
+    free(p);
+    free(j);
+    free(s);
+    free(t);
+    return reply;
+}
+
 char *HttpRequestAct(const char *host, int port, const char *path, const char *json, const char *service)
 {
-    return post(host, port, path, json, service, "");
+    return post_args(host, port, path, json, service, NULL);
 }
 
 char *HttpRequestByIp(const char *host, int port, const char *path, const char *json, const char *service, const char *token)
 {
-    return post(host, port, path, json, service, token);
+    return post_args(host, port, path, json, service, token);
 }
 
 int HttpRequest(const char *host, int port, const char *path, const char *json, const char *service, char *out, int *len)
 {
-    char *reply = post(host, port, path, json, service, "");
+    char *reply = post_args(host, port, path, json, service, NULL);
     if (!reply) return -1;
     put(reply, out, len);
     free(reply);

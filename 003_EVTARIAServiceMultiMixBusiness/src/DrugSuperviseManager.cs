@@ -1654,7 +1654,7 @@ namespace EVTARIA.Service.MultiMix.Business
               tl.CreatLog("-------------------------------------开始下载文件证书-------------------------------------：" + Environment.NewLine + "下载请求：" + url + Environment.NewLine + Environment.NewLine);
               
                 //文件下载到的路径
-              string filePath = AppDomain.CurrentDomain.BaseDirectory + "\\PiatsHttpPfxSign.pfx";
+              string filePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PiatsHttpPfxSign.pfx");
                       //如果文件存在则删除
               if (File.Exists(filePath))
               {

@@ -1,60 +1,42 @@
-using System;
-using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
-using System.Net.Http;
-using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace DrugSupervise.Tests
 {
-    public class ServiceHostTests : IDisposable
+    [Collection("service")]
+    public class ServiceHostTests
     {
-        private const string BaseUrl = "http://127.0.0.1:8090/MultiMixService.svc/";
-        private readonly Process server;
-        private readonly HttpClient client = new HttpClient();
+        private readonly ServiceFixture service;
 
-        public ServiceHostTests()
+        public ServiceHostTests(ServiceFixture service)
         {
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "DrugSupervise.slnx")))
-            {
-                root = Path.GetDirectoryName(root.TrimEnd('/'));
-            }
-            string exe = Path.Combine(root, "002_EVTARIAServiceMultiMixServer/bin/Debug/net48/EVTARIA.Service.MultiMix.Server.exe");
-            server = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
-            for (int i = 0; i < 100; i++)
-            {
-                try
-                {
-                    client.GetStringAsync(BaseUrl + "GetData/Test/x").Wait();
-                    return;
-                }
-                catch (AggregateException)
-                {
-                    Thread.Sleep(200);
-                }
-            }
-        }
-
-        public void Dispose()
-        {
-            server.Kill();
-            server.WaitForExit();
+            this.service = service;
         }
 
         [Fact]
         public void GetAndPostBothReachTheCommand()
         {
-            Assert.Contains("test", client.GetStringAsync(BaseUrl + "GetData/Test/x").Result);
+            Assert.Contains("test", service.Get("GetData/Test/x"));
 
-            string byGet = client.GetStringAsync(BaseUrl + "?functionName=ServiceTest&indata=%7B%7D").Result;
-            FormUrlEncodedContent form = new FormUrlEncodedContent(new Dictionary<string, string> { { "functionName", "ServiceTest" }, { "indata", "{}" } });
-            string byPost = client.PostAsync(BaseUrl, form).Result.Content.ReadAsStringAsync().Result;
+            string byGet = service.Get("?functionName=ServiceTest&indata=%7B%7D");
+            JObject byPost = service.Call("ServiceTest", "{}");
 
             Assert.Equal("1000", JObject.Parse(byGet)["retCode"].ToString());
-            Assert.Equal(byGet, byPost);
+            Assert.Equal(JObject.Parse(byGet).ToString(), byPost.ToString());
+        }
+
+        [Fact]
+        public void FirstRequestDownloadsTheCertificateActivatesTheKeyAndAnswersGetUkeyNo()
+        {
+            JObject reply = JObject.Parse(service.FirstReply);
+
+            Assert.Equal("1000", reply["retCode"].ToString());
+            Assert.Equal(ServiceFixture.UKey, reply["retObj"]["UkeyNo"].ToString());
+            Assert.Equal("示例市第一人民医院", reply["retObj"]["entFullName"].ToString());
+            Assert.Equal("张明", reply["retObj"]["ContactName"].ToString());
+            Assert.True(File.Exists(Path.Combine(service.ProgramDirectory, "PiatsHttpPfxSign.pfx")));
+            Assert.Contains(ServiceFixture.UKey, ServiceFixture.Platform.CertificateStates);
         }
     }
 }

@@ -9,6 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.IO.Compression;
 using System.Net;
 using System.Text;
 using System.Threading;
@@ -30,7 +31,8 @@ namespace PlatformStandIn
         private readonly Dictionary<string, string> activated = new Dictionary<string, string>();
         private readonly Dictionary<string, string> tokens = new Dictionary<string, string>();
         private readonly Dictionary<string, List<JObject>> partners = new Dictionary<string, List<JObject>>();
-        private readonly JArray enterprises;
+        private readonly List<JObject> bills = new List<JObject>();
+        private readonly JArray enterprises, drugs, packages, outBills;
         private readonly HttpListener listener = new HttpListener();
         private int issued;
 
@@ -38,6 +40,9 @@ namespace PlatformStandIn
         {
             JObject data = JObject.Parse(File.ReadAllText(dataFile));
             enterprises = (JArray)data["enterprises"];
+            drugs = (JArray)data["drugs"];
+            packages = (JArray)data["packages"];
+            outBills = (JArray)data["outBills"];
         }
 
         public static void Main(string[] args)
@@ -238,8 +243,134 @@ namespace PlatformStandIn
                         }
                     }
                     return Reply(1000, "调用成功", null);
+                case "upInOutBillWS":
+                    return Upload(input, entSeqNo, myPartners);
+                case "quBillProcessWS":
+                    JObject process = Page(bills.Where(b => (string)b["entSeqNo"] == entSeqNo && Matches(b, input, "billCode", false) && InDates(b["uploadDate"], input)
+                        && ((string)input["billType"] == "A" || Matches(b, input, "billType", false)) && ((string)input["processFlag"] == "A" || Matches(b, input, "processFlag", false))), input, "chkInoutProcessResponse");
+                    if (process["retObj"].HasValues)
+                    {
+                        process["retObj"]["chkInoutProcessLists"] = new JObject { ["chkInoutProcessResponse"] = process["retObj"]["chkInoutProcessResponse"] };
+                        ((JObject)process["retObj"]).Remove("chkInoutProcessResponse");
+                    }
+                    return process;
+                case "quDrugFromBillCodeWS":
+                    return List("drugList", BillCodes((string)input["billCode"], entSeqNo).Select(DrugOfCode));
+                case "quRelationFromBillCodeWS":
+                    return List("codeRelationList", BillCodes((string)input["billCode"], entSeqNo).SelectMany(CodeRelations).Distinct(JToken.EqualityComparer));
+                case "quDrugFromCodesWS":
+                    return List("drugList", ((JArray)input["piatsCodeList"]).Select(c => DrugOfCode((string)c["code"])));
+                case "quRelationFromCodeWS":
+                    return List("codeRelationList", CodeRelations((string)input["piatsCode"]));
+                case "quAllDrugCatalogWS":
+                    return Page(drugs.Where(d => Matches(d, input, "physicName", true) && InDates(d["updateDate"], input)
+                        && d["subTypeList"].Any(t => ((string)t["approveNo"]).Contains((string)input["authorizedNo"] ?? ""))), input, "productList");
+                case "quUperOutBillInCodeWS":
+                    JToken outBill = outBills.FirstOrDefault(b => (string)b["entRecvId"] == entSeqNo && (string)b["billCode"] == (string)input["billCode"] && (string)b["entSendId"] == (string)input["entSendId"]);
+                    if (outBill == null)
+                    {
+                        return Reply(1001, "调用成功，但没有返回值", null);
+                    }
+                    return Reply(1000, "调用成功", new JObject { ["chkOutInfo"] = outBill, ["drugList"] = new JArray(outBill["codes"].Select(c => DrugOfCode((string)c))) });
+                case "quUperOutBillInListWS":
+                    return Page(outBills.Where(b => (string)b["entRecvId"] == entSeqNo && InDates(b["billDate"], input)
+                        && ((string)input["billType"] == "A" || Matches(b, input, "billType", false))), input, "chkOutInfoList");
             }
             return Reply(1503, "服务不存在", serviceName);
+        }
+
+        /// <summary>
+        /// Reads the bill file the way the library sent it (base64, gzip when the name ends in
+        /// .gz), checks the counterpart and the codes, and keeps the bill with its processing
+        /// result: 2 when every code is in the catalogue, 3 otherwise.
+        /// </summary>
+        private JObject Upload(JObject input, string entSeqNo, List<JObject> myPartners)
+        {
+            JObject info = (JObject)input["uploadInBillInfo"][0];
+            byte[] file = Convert.FromBase64String((string)input["fileContent"]);
+            if (((string)info["uploadFileName"]).EndsWith(".gz"))
+            {
+                MemoryStream unzipped = new MemoryStream();
+                new GZipStream(new MemoryStream(file), CompressionMode.Decompress).CopyTo(unzipped);
+                file = unzipped.ToArray();
+            }
+            List<string> codes = XDocument.Parse(Encoding.UTF8.GetString(file).TrimStart('\uFEFF')).Descendants("Data").Select(d => (string)d.Attribute("Code")).ToList();
+            string billCode = (string)info["billCode"];
+            string counterpart = (string)info["partnerIdSend"] == entSeqNo ? (string)info["partnerIdRecv"] : (string)info["partnerIdSend"];
+            if (!string.IsNullOrEmpty(counterpart) && !myPartners.Any(p => (string)p["partnerSeqNo"] == counterpart))
+            {
+                return Reply(1504, "往来单位未在监管平台添加", counterpart);
+            }
+            if (codes.Count == 0)
+            {
+                return Reply(1505, "单据中没有监管码", billCode);
+            }
+            if (bills.Any(b => (string)b["entSeqNo"] == entSeqNo && (string)b["billCode"] == billCode))
+            {
+                return Reply(1506, "单据已上报", billCode);
+            }
+            List<string> unknown = codes.Where(c => DrugOfCode(c) == null).ToList();
+            string now = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            bills.Add(new JObject
+            {
+                ["entSeqNo"] = entSeqNo, ["billCode"] = billCode, ["billType"] = info["dataType"], ["partnerIdSend"] = info["partnerIdSend"], ["partnerIdRecv"] = info["partnerIdRecv"],
+                ["billInOutDate"] = info["billInOutDate"], ["uploadDate"] = now, ["codes"] = new JArray(codes), ["processFlag"] = unknown.Count == 0 ? "2" : "3", ["processDate"] = now,
+                ["noteInfo"] = unknown.Count == 0 ? "处理成功" : "监管码不存在：" + string.Join(",", unknown)
+            });
+            return Reply(1000, "调用成功", new JObject { ["billCode"] = billCode });
+        }
+
+        /// <summary>The codes of an uploaded bill or of an out bill sent to this enterprise.</summary>
+        private IEnumerable<string> BillCodes(string billCode, string entSeqNo)
+        {
+            JToken bill = bills.FirstOrDefault(b => (string)b["entSeqNo"] == entSeqNo && (string)b["billCode"] == billCode)
+                ?? outBills.FirstOrDefault(b => (string)b["entRecvId"] == entSeqNo && (string)b["billCode"] == billCode);
+            return bill == null ? new string[0] : bill["codes"].Select(c => (string)c);
+        }
+
+        /// <summary>The catalogue entry whose code prefix and resource code start the code, or null.</summary>
+        private JObject DrugOfCode(string code)
+        {
+            foreach (JToken drug in drugs)
+            {
+                foreach (JToken subType in drug["subTypeList"])
+                {
+                    JToken resCode = subType["resCodeList"].FirstOrDefault(r => (code ?? "").StartsWith((string)r["codePrefix"] + (string)r["resCode"]));
+                    if (resCode != null)
+                    {
+                        return new JObject
+                        {
+                            ["code"] = code, ["productCode"] = drug["productCode"], ["physicName"] = drug["physicName"], ["productName"] = drug["productName"], ["entName"] = drug["entName"],
+                            ["prodSeqNo"] = subType["prodSeqNo"], ["approveNo"] = subType["approveNo"], ["prepnSpec"] = subType["prepnSpec"], ["packageSpec"] = subType["packageSpec"],
+                            ["codeLevel"] = resCode["codeLevel"], ["pkgRatio"] = resCode["pkgRatio"]
+                        };
+                    }
+                }
+            }
+            return null;
+        }
+
+        /// <summary>The package the code belongs to: the package code, then each code in it.</summary>
+        private IEnumerable<JToken> CodeRelations(string code)
+        {
+            JToken package = packages.FirstOrDefault(p => (string)p["code"] == code || p["children"].Any(c => (string)c == code));
+            if (package == null)
+            {
+                return new JToken[0];
+            }
+            return new JToken[] { new JObject { ["parentCode"] = "", ["code"] = package["code"], ["codeLevel"] = package["codeLevel"] } }
+                .Concat(package["children"].Select(c => new JObject { ["parentCode"] = package["code"], ["code"] = c, ["codeLevel"] = "1" }));
+        }
+
+        /// <summary>The rows that were found, or 1001 when none were.</summary>
+        private static JObject List(string listName, IEnumerable<JToken> rows)
+        {
+            JArray list = new JArray(rows.Where(r => r != null));
+            if (list.Count == 0)
+            {
+                return Reply(1001, "调用成功，但没有返回值", null);
+            }
+            return Reply(1000, "调用成功", new JObject { [listName] = list });
         }
 
         private string NewToken(string uKey)
@@ -277,7 +408,8 @@ namespace PlatformStandIn
         private static bool InDates(JToken date, JObject input)
         {
             string begin = (string)input["beginDate"] ?? "", end = (string)input["endDate"] ?? "", value = (string)date ?? "";
-            return (begin == "" || string.CompareOrdinal(value, begin) >= 0) && (end == "" || string.CompareOrdinal(value, end) <= 0);
+            // A date-only end ("yyyy-MM-dd") takes in the whole day.
+            return (begin == "" || string.CompareOrdinal(value, begin) >= 0) && (end == "" || string.CompareOrdinal(value, 0, end, 0, end.Length) <= 0);
         }
 
         /// <summary>One page (curPage from 1) with the totals, or 1001 when nothing matched.</summary>

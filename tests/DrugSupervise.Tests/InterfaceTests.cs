@@ -1,3 +1,4 @@
+using System.IO;
 using DrugSuperviseAPI;
 using EVTARIA.Service.MultiMix.Business;
 using Newtonsoft.Json.Linq;
@@ -14,15 +15,12 @@ namespace DrugSupervise.Tests
     {
         public InterfaceTests(ServiceFixture service)
         {
-            DrugSuperviseManager.DownLoadCertificate(ServiceFixture.UKey);
+            ServiceFixture.StartKeyInThisProcess();
         }
 
         [Fact]
         public void InvokeInterfaceSendsANamedCallToThePlatform()
         {
-            string errorInfo = "";
-            Assert.Equal(0, BillInterface.Init("123456", "123456", ref errorInfo));
-
             JObject detail = JObject.Parse(BillInterface.InvokeInterface("queryMyEntDetailInfo", "{}"));
 
             Assert.Equal("1000", detail["retCode"].ToString());
@@ -57,6 +55,22 @@ namespace DrugSupervise.Tests
 
             Assert.Equal("1211", JObject.Parse(DrugSuperviseManager.actSKEY(ServiceFixture.UKey, "SKEY9999999999"))["retCode"].ToString());
             Assert.False(ServiceFixture.Platform.Certificates.ContainsKey(ServiceFixture.UKey));
+        }
+    
+        [Fact]
+        public void TVariantsReachTheSameServices()
+        {
+            string codes = "{\"piatsCodeList\":[{\"code\":\"81000010000000000001\"}]}";
+            Assert.Equal(BillInterface.InvokeInterface("queryDrugInfoFromCodeList", codes), BillInterface.InvokeInterface("queryDrugInfoFromCodeListT", codes));
+
+            string key = "0123456789ABCDEF0123456789ABCDEF", cipher = "", file = Path.Combine(Path.GetTempPath(), "T-1.xml");
+            CryptTool.Encrypt("<Document><Event><Bill><DataField><Data Code=\"81000040000000000001\" /></DataField></Bill></Event></Document>", key, ref cipher);
+            File.WriteAllText(file, "EVTARIA1" + key + cipher);
+            string upload = "{\"uploadInBillInfo\":[{\"billCode\":\"T-1\",\"dataType\":\"321\",\"entType\":\"3\",\"partnerIdSend\":\"E1000001\",\"partnerIdRecv\":\"\",\"uploadFileName\":\"" + file + "\"}]}";
+            Assert.Equal("1000", JObject.Parse(BillInterface.InvokeInterface("uploadInOutBillInfoT", upload))["retCode"].ToString());
+
+            JObject process = JObject.Parse(BillInterface.InvokeInterface("queryBillProcessT", "{\"billType\":\"A\",\"billCode\":\"T-1\",\"beginDate\":\"\",\"endDate\":\"\",\"processFlag\":\"A\",\"curPage\":\"1\",\"pageSize\":\"5\"}"));
+            Assert.Equal("2", process["retObj"]["chkInoutProcessLists"]["chkInoutProcessResponse"][0]["processFlag"].ToString());
         }
     }
 }

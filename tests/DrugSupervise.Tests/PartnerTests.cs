@@ -14,7 +14,7 @@ namespace DrugSupervise.Tests
             this.service = service;
         }
 
-        private static string Partner(string saveFlag, string partnerSeqNo, string partnerCustomNo)
+        public static string Partner(string saveFlag, string partnerSeqNo, string partnerCustomNo)
         {
             return "{\"saveFlag\":\"" + saveFlag + "\",\"partnerCustomNo\":\"" + partnerCustomNo + "\",\"partnerName\":\"往来单位\",\"entSeqNo\":\"E1000001\",\"partnerSeqNo\":\"" + partnerSeqNo
                 + "\",\"postalCode\":\"\",\"faxNo\":\"\",\"telNo\":\"010-12345678\",\"mobileNo\":\"\"}";
@@ -45,8 +45,8 @@ namespace DrugSupervise.Tests
         {
             Assert.Equal("E1000001", service.Call("queryMyEntDetailInfo", "{}")["retObj"]["curRasEntBase"]["entSeqNo"].ToString());
 
-            JObject all = service.Call("queryAllEntPartnerList", "{\"beginDate\":\"\",\"endDate\":\"\",\"curPage\":2,\"pageSize\":2}");
-            Assert.Equal("3", all["retObj"]["pageResponse"]["totalRecords"].ToString());
+            JObject all = service.Call("queryAllEntPartnerList", "{\"beginDate\":\"\",\"endDate\":\"\",\"curPage\":3,\"pageSize\":2}");
+            Assert.Equal("5", all["retObj"]["pageResponse"]["totalRecords"].ToString());
             Assert.Single((JArray)all["retObj"]["entPartnerList"]);
         }
 

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
 using System.Threading;
+using EVTARIA.Service.MultiMix.Business;
 using Newtonsoft.Json.Linq;
 using PlatformStandIn;
 using Xunit;
@@ -57,6 +58,14 @@ namespace DrugSupervise.Tests
             Platform platform = new Platform(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "platform.json"));
             platform.Start("http://127.0.0.1:8091/");
             return platform;
+        }
+
+        /// <summary>The key started in this process too, for the library and timer jobs run here.</summary>
+        public static void StartKeyInThisProcess()
+        {
+            string errorInfo = "";
+            DrugSuperviseManager.DownLoadCertificate(UKey);
+            Assert.Equal(0, DrugSuperviseManager.Init("123456", "123456", ref errorInfo));
         }
 
         /// <summary>Sends functionName and indata as a POST form and parses the reply.</summary>

@@ -35,36 +35,16 @@ static const char *beside(const char *name)
     return path;
 }
 
-/* The file certificate number; 0 when the certificate has been downloaded. */
-static int read_certificate(char *s)
+/* The length of a byte[] argument, from the word Mono keeps before its first element. */
+static size_t arg_len(const char *p)
 {
-    FILE *f = fopen(beside("PiatsHttpPfxSign.pfx"), "r");
-    int found;
-    if (!f) return -1;
-    found = fscanf(f, "%63s", s) == 1;
-    fclose(f);
-    return found ? 0 : -1;
-}
-
-/* Finds the key line for the password; 0 when found. */
-static int find_key(const char *password, char *u)
-{
-    char line[256], pw[64];
-    FILE *f = fopen(beside("keys.txt"), "r");
-    if (!f) return -1;
-    while (fgets(line, sizeof line, f))
-        if (line[0] != '#' && sscanf(line, "%63s %63s", pw, u) == 2 && strcmp(pw, password) == 0) {
-            fclose(f);
-            return 0;
-        }
-    fclose(f);
-    return WRONG_PASSWORD;
+    return ((const size_t *)p)[-1];
 }
 
 /* A zero-terminated copy of a byte[] argument; free it after use. */
 static char *arg(const char *p)
 {
-    return strndup(p, ((const size_t *)p)[-1]);
+    return strndup(p, arg_len(p));
 }
 
 static void put(const char *text, char *buf, int *len)
@@ -73,20 +53,45 @@ static void put(const char *text, char *buf, int *len)
     memcpy(buf, text, *len);
 }
 
+/* The file certificate number; 0 when the certificate has been downloaded, else the error text. */
+static int read_certificate(char *s, char *err, int *errlen)
+{
+    FILE *f = fopen(beside("PiatsHttpPfxSign.pfx"), "r");
+    int found = 0;
+    if (f) {
+        found = fscanf(f, "%63s", s) == 1;
+        fclose(f);
+    }
+    if (found) return 0;
+    put("file certificate PiatsHttpPfxSign.pfx not downloaded", err, errlen);
+    return -1;
+}
+
+/* Finds the key line for the password (a byte[] argument); 0 when found, else the error text. */
+static int find_key(const char *password_arg, char *u, char *err, int *errlen)
+{
+    char line[256], pw[64], *password = arg(password_arg);
+    int ret = WRONG_PASSWORD;
+    FILE *f = fopen(beside("keys.txt"), "r");
+    if (!f) ret = -1;
+    else {
+        while (ret != 0 && fgets(line, sizeof line, f))
+            if (line[0] != '#' && sscanf(line, "%63s %63s", pw, u) == 2 && strcmp(pw, password) == 0) ret = 0;
+        fclose(f);
+    }
+    free(password);
+    if (ret != 0) put("key password refused", err, errlen);
+    return ret;
+}
+
 int Init(const char *ukey_password, const char *skey_password, char *ucode, int *ulen, char *scode, int *slen, char *err, int *errlen)
 {
-    char u[64], s[64], *password = arg(ukey_password);
-    int ret = find_key(password, u);
-    free(password);
+    char u[64], s[64];
+    int ret;
     *ulen = *slen = *errlen = 0;
-    if (ret != 0) {
-        put("key password refused", err, errlen);
-        return last_error = ret;
-    }
-    if (read_certificate(s) != 0) {
-        put("file certificate PiatsHttpPfxSign.pfx not downloaded", err, errlen);
-        return last_error = NO_CERTIFICATE;
-    }
+    ret = find_key(ukey_password, u, err, errlen);
+    if (ret != 0) return last_error = ret;
+    if (read_certificate(s, err, errlen) != 0) return last_error = NO_CERTIFICATE;
     strcpy(ukey, u);
     strcpy(skey, s);
     put(ukey, ucode, ulen);
@@ -96,11 +101,11 @@ int Init(const char *ukey_password, const char *skey_password, char *ucode, int 
 
 int GetUkeyNo(const char *password, char *code, int *len, char *err, int *errlen)
 {
-    char u[64], *text = arg(password);
-    int ret = find_key(text, u);
-    free(text);
+    char u[64];
+    int ret;
     *len = *errlen = 0;
-    if (ret != 0) put("key password refused", err, errlen); else put(u, code, len);
+    ret = find_key(password, u, err, errlen);
+    if (ret == 0) put(u, code, len);
     return ret;
 }
 
@@ -113,17 +118,14 @@ int InitSkey(const char *password, char *code, int *len, char *err, int *errlen)
 {
     char s[64];
     *len = *errlen = 0;
-    if (read_certificate(s) != 0) {
-        put("file certificate PiatsHttpPfxSign.pfx not downloaded", err, errlen);
-        return CERTIFICATE_FAILED;
-    }
+    if (read_certificate(s, err, errlen) != 0) return CERTIFICATE_FAILED;
     put(s, code, len);
     return 0;
 }
 
 int Encrypt(const char *data, const char *key, char *out, int *len)
 {
-    size_t n = ((const size_t *)data)[-1], k = strnlen(key, ((const size_t *)key)[-1]), i;
+    size_t n = arg_len(data), k = strnlen(key, arg_len(key)), i;
     if (k == 0) return -1;
     for (i = 0; i < n; i++)
         sprintf(out + 2 * i, "%02x", (unsigned char)(data[i] ^ key[i % k]));
@@ -133,7 +135,7 @@ int Encrypt(const char *data, const char *key, char *out, int *len)
 
 int Decrypt(const char *data, const char *key, char *out, int *len)
 {
-    size_t n = ((const size_t *)data)[-1] / 2, k = strnlen(key, ((const size_t *)key)[-1]), i;
+    size_t n = arg_len(data) / 2, k = strnlen(key, arg_len(key)), i;
     unsigned int b;
     if (k == 0) return -1;
     for (i = 0; i < n; i++) {

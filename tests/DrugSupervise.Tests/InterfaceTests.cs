@@ -56,7 +56,7 @@ namespace DrugSupervise.Tests
             Assert.Equal("1211", JObject.Parse(DrugSuperviseManager.actSKEY(ServiceFixture.UKey, "SKEY9999999999"))["retCode"].ToString());
             Assert.False(ServiceFixture.Platform.Certificates.ContainsKey(ServiceFixture.UKey));
         }
-    
+
         [Fact]
         public void TVariantsReachTheSameServices()
         {

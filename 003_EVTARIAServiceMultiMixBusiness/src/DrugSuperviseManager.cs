@@ -717,6 +717,10 @@ namespace EVTARIA.Service.MultiMix.Business
                             strSql.Append(" union all select '" + EscapeSqlValue(Newtonsoft.Json.JsonConvert.SerializeObject(obj)) + "'");
                         }
                     }
+                    if (entPartners.Count == 0)
+                    {
+                        return re;
+                    }
                     access.Insert(strSql.ToString());
                 }
                 return re;

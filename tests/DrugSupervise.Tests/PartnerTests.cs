@@ -38,6 +38,7 @@ namespace DrugSupervise.Tests
             JObject synced = service.Call("synMyEntPartnerList", "{}");
             Assert.Single((JArray)synced["retObj"]["entPartnerList"]);
             Assert.Equal("ZY02", synced["retObj"]["entPartnerList"][0]["partnerCustomNo"].ToString());
+            Assert.Equal("1000", service.Call("deleteMyEntPartner", "{\"partnerLists\":[{\"partnerSeqNo\":\"E2000002\"}]}")["retCode"].ToString());
         }
 
         [Fact]

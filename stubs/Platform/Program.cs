@@ -225,7 +225,10 @@ namespace PlatformStandIn
                         }
                         else if ((string)item["saveFlag"] == "2" && existing != null)
                         {
-                            existing["partnerCustomNo"] = item["partnerCustomNo"];
+                            foreach (string field in new[] { "partnerCustomNo", "postalCode", "faxNo", "telNo", "mobileNo" })
+                            {
+                                existing[field] = item[field];
+                            }
                             existing["updateDate"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                         }
                         else

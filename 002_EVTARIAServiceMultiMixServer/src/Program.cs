@@ -17,6 +17,9 @@ namespace EVTARIA.Service.MultiMix.Server
     /// </summary>
     public class Program
     {
+        private static Timer uploadTimer;
+        private static Timer processTimer;
+
         static void Main(string[] args)
         {
             string dbFile = AppDomain.CurrentDomain.BaseDirectory + ConfigurationManager.ConnectionStrings["SqLiteConn"].ConnectionString;
@@ -24,7 +27,7 @@ namespace EVTARIA.Service.MultiMix.Server
             {
                 SqliteHelper.ExecuteNonQuery(File.ReadAllText(AppDomain.CurrentDomain.BaseDirectory + "Schema.sql"));
             }
-            string port = ConfigurationManager.AppSettings["ServerPort"] ?? UserManager.GetUserDefinition().ServerPort;
+            string port = UserManager.GetUserDefinition().ServerPort;
 
             WebServiceHost host = new WebServiceHost(typeof(MultiMixService), new Uri("http://127.0.0.1:" + port + "/MultiMixService.svc/"));
             WebHttpBinding binding = new WebHttpBinding();
@@ -35,8 +38,8 @@ namespace EVTARIA.Service.MultiMix.Server
 
             int uploadInterval = Convert.ToInt32(ConfigurationManager.AppSettings["AgainUploadBillInfoInterval"]);
             int processInterval = Convert.ToInt32(ConfigurationManager.AppSettings["AgainQueryBillProcessInterval"]);
-            Timer uploadTimer = new Timer(state => DrugSuperviseManager.AgainUploadBillInfo(), null, uploadInterval, uploadInterval);
-            Timer processTimer = new Timer(state => DrugSuperviseManager.AgainQueryBillProcess(), null, processInterval, processInterval);
+            uploadTimer = new Timer(state => DrugSuperviseManager.AgainUploadBillInfo(), null, uploadInterval, uploadInterval);
+            processTimer = new Timer(state => DrugSuperviseManager.AgainQueryBillProcess(), null, processInterval, processInterval);
             Console.WriteLine("MultiMixService 已启动：" + host.BaseAddresses[0]);
             Thread.Sleep(Timeout.Infinite);
         }

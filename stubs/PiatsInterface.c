@@ -19,9 +19,6 @@
 #define NO_CERTIFICATE 1433
 #define CERTIFICATE_FAILED 1435
 
-static char ukey[64], skey[64];
-static int last_error;
-
 /* A file beside this library. */
 static const char *beside(const char *name)
 {
@@ -90,12 +87,10 @@ int Init(const char *ukey_password, const char *skey_password, char *ucode, int 
     int ret;
     *ulen = *slen = *errlen = 0;
     ret = find_key(ukey_password, u, err, errlen);
-    if (ret != 0) return last_error = ret;
-    if (read_certificate(s, err, errlen) != 0) return last_error = NO_CERTIFICATE;
-    strcpy(ukey, u);
-    strcpy(skey, s);
-    put(ukey, ucode, ulen);
-    put(skey, scode, slen);
+    if (ret != 0) return ret;
+    if (read_certificate(s, err, errlen) != 0) return NO_CERTIFICATE;
+    put(u, ucode, ulen);
+    put(s, scode, slen);
     return 0;
 }
 
@@ -133,14 +128,25 @@ int Encrypt(const char *data, const char *key, char *out, int *len)
     return 0;
 }
 
+/* The value of one hex digit, or -1. */
+static int hex(char c)
+{
+    if (c >= '0' && c <= '9') return c - '0';
+    if (c >= 'a' && c <= 'f') return c - 'a' + 10;
+    if (c >= 'A' && c <= 'F') return c - 'A' + 10;
+    return -1;
+}
+
 int Decrypt(const char *data, const char *key, char *out, int *len)
 {
     size_t n = arg_len(data) / 2, k = strnlen(key, arg_len(key)), i;
-    unsigned int b;
+    int high, low;
     if (k == 0) return -1;
     for (i = 0; i < n; i++) {
-        if (sscanf(data + 2 * i, "%2x", &b) != 1) return -1;
-        out[i] = (char)(b ^ (unsigned char)key[i % k]);
+        high = hex(data[2 * i]);
+        low = hex(data[2 * i + 1]);
+        if (high < 0 || low < 0) return -1;
+        out[i] = (char)((high << 4 | low) ^ (unsigned char)key[i % k]);
     }
     *len = (int)n;
     return 0;
@@ -210,15 +216,6 @@ char *HttpRequestByIp(const char *host, int port, const char *path, const char *
     return post_args(host, port, path, json, service, token);
 }
 
-int HttpRequest(const char *host, int port, const char *path, const char *json, const char *service, char *out, int *len)
-{
-    char *reply = post_args(host, port, path, json, service, NULL);
-    if (!reply) return -1;
-    put(reply, out, len);
-    free(reply);
-    return 0;
-}
-
 int FreeMem(void *p)
 {
     free(p);
@@ -232,11 +229,5 @@ int GetArrayLength(const char *p)
 
 int Close(void)
 {
-    ukey[0] = skey[0] = 0;
     return 0;
-}
-
-int GetLastError(void)
-{
-    return last_error;
 }

@@ -214,27 +214,24 @@ namespace PlatformStandIn
                         JObject ent = EnterpriseBySeqNo(partnerSeqNo);
                         if ((string)item["saveFlag"] == "3" && existing == null && ent != null && ent != own)
                         {
-                            myPartners.Add(new JObject
+                            existing = new JObject
                             {
                                 ["copCode"] = entSeqNo, ["entSeqNo"] = ent["entSeqNo"], ["partnerSeqNo"] = partnerSeqNo, ["partnerName"] = ent["entFullName"],
                                 ["partnerStatus"] = 1, ["partnerType"] = ent["entType"], ["partnerTypeName"] = ent["entTypeName"], ["isEnrollEnt"] = 1,
-                                ["refEntSeqNo"] = ent["refEntSeqNo"], ["partnerCustomNo"] = item["partnerCustomNo"], ["partnerCapitalName"] = ent["entCapitalName"],
-                                ["postalCode"] = item["postalCode"], ["faxNo"] = item["faxNo"], ["telNo"] = item["telNo"], ["mobileNo"] = item["mobileNo"],
-                                ["updateDate"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")
-                            });
+                                ["refEntSeqNo"] = ent["refEntSeqNo"], ["partnerCapitalName"] = ent["entCapitalName"]
+                            };
+                            myPartners.Add(existing);
                         }
-                        else if ((string)item["saveFlag"] == "2" && existing != null)
-                        {
-                            foreach (string field in new[] { "partnerCustomNo", "postalCode", "faxNo", "telNo", "mobileNo" })
-                            {
-                                existing[field] = item[field];
-                            }
-                            existing["updateDate"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-                        }
-                        else
+                        else if ((string)item["saveFlag"] != "2" || existing == null)
                         {
                             return Reply(1502, "往来单位不存在或已添加", partnerSeqNo);
                         }
+                        // An add and an edit both keep the fields that were sent.
+                        foreach (string field in new[] { "partnerCustomNo", "postalCode", "faxNo", "telNo", "mobileNo" })
+                        {
+                            existing[field] = item[field];
+                        }
+                        existing["updateDate"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                     }
                     return Reply(1000, "调用成功", null);
                 case "delMyPartnerWS":

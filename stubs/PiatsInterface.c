@@ -1,8 +1,9 @@
 /* Stand-in for the maker's native key library (PiatsInterface.dll / CPiatsClient.dll).
  * Not the real device: key passwords and numbers come from stubs/keys.txt, the file
  * certificate number from PiatsHttpPfxSign.pfx as the update service wrote it, Encrypt/Decrypt
- * are a reversible XOR with the key written as hex, and the HTTP calls POST the JSON to the
- * given host, port and path with the service name and token as headers.
+ * are a reversible XOR with the key written as hex (an error, nothing written, when the output
+ * array is too small), and the HTTP calls POST the JSON to the given host, port and path with
+ * the service name and token as headers.
  * The C# hands each string over as a byte[] with neither a length nor a terminating zero; under
  * Mono the array's length sits in the word before its first element, which arg() reads. */
 #define _GNU_SOURCE
@@ -120,10 +121,15 @@ int InitSkey(const char *password, char *code, int *len, char *err, int *errlen)
 
 int Encrypt(const char *data, const char *key, char *out, int *len)
 {
+    static const char digits[] = "0123456789abcdef";
     size_t n = arg_len(data), k = strnlen(key, arg_len(key)), i;
-    if (k == 0) return -1;
-    for (i = 0; i < n; i++)
-        sprintf(out + 2 * i, "%02x", (unsigned char)(data[i] ^ key[i % k]));
+    unsigned char c;
+    if (k == 0 || 2 * n > arg_len(out)) return -1;
+    for (i = 0; i < n; i++) {
+        c = (unsigned char)(data[i] ^ key[i % k]);
+        out[2 * i] = digits[c >> 4];
+        out[2 * i + 1] = digits[c & 15];
+    }
     *len = (int)(2 * n);
     return 0;
 }
@@ -141,7 +147,7 @@ int Decrypt(const char *data, const char *key, char *out, int *len)
 {
     size_t n = arg_len(data) / 2, k = strnlen(key, arg_len(key)), i;
     int high, low;
-    if (k == 0) return -1;
+    if (k == 0 || n > arg_len(out)) return -1;
     for (i = 0; i < n; i++) {
         high = hex(data[2 * i]);
         low = hex(data[2 * i + 1]);

@@ -13,8 +13,9 @@ namespace DrugSuperviseAPI
 
             byte[] bsData = Encoding.UTF8.GetBytes(sData);
             byte[] bKey = Encoding.UTF8.GetBytes(key);
-            // 1024 * 1024 = 1048576 bytes; larger ciphertext cannot come back through this buffer.
-            byte[] bRData = new byte[1024 * 1024];
+            // 8 MiB output buffer, 8 * 1024 * 1024 = 8388608 bytes, as BillInterface.Encrypt uses, so
+            // every plaintext that fits Decrypt's 1 MiB can be encrypted.
+            byte[] bRData = new byte[8388608];
 
             Int32 iCount = 0;
 

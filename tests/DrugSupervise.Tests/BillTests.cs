@@ -72,6 +72,19 @@ namespace DrugSupervise.Tests
         }
 
         [Fact]
+        public void ABillUnder1MiBOfXmlIsUploadedAndALargerOneGetsTheDecryptionError()
+        {
+            string[] codes = Enumerable.Range(1, 20000).Select(i => "810000100" + i.ToString("D11")).ToArray();
+
+            Assert.Equal("1000", service.Call("uploadInOutBillInfo", Bill("LS-9000", "321", "", codes.Take(9000).ToArray()))["retCode"].ToString());
+            Assert.Equal("81000010000000009000", service.Call("queryCodeFromBillCode", "{\"billCode\":\"LS-9000\"}")["retObj"]["List"].Last()["Barcode"].ToString());
+            JObject reply = service.Call("uploadInOutBillInfo", Bill("LS-20000", "321", "", codes));
+            Assert.Equal("1111", reply["retCode"].ToString());
+            Assert.Contains("[文件解密失败]", reply["retDetail"].ToString());
+            Assert.Equal("1000", service.Call("queryCodeFromBillCode", "{\"billCode\":\"LS-9000\"}")["retCode"].ToString());
+        }
+
+        [Fact]
         public void OnlyAFailedUploadIsDeletedLocally()
         {
             Assert.Equal("1505", service.Call("uploadInOutBillInfo", Bill("LS-0", "321", ""))["retCode"].ToString());

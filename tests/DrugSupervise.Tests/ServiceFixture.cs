@@ -1,8 +1,9 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
 using System.Net.Http;
+using System.Text;
 using System.Threading;
 using EVTARIA.Service.MultiMix.Business;
 using Newtonsoft.Json.Linq;
@@ -71,7 +72,8 @@ namespace DrugSupervise.Tests
         /// <summary>Sends functionName and indata as a POST form and parses the reply.</summary>
         public JObject Call(string functionName, string indata)
         {
-            FormUrlEncodedContent form = new FormUrlEncodedContent(new Dictionary<string, string> { { "functionName", functionName }, { "indata", indata } });
+            // Encoded by hand: FormUrlEncodedContent refuses a value over 32766 characters.
+            StringContent form = new StringContent("functionName=" + WebUtility.UrlEncode(functionName) + "&indata=" + WebUtility.UrlEncode(indata), Encoding.UTF8, "application/x-www-form-urlencoded");
             return JObject.Parse(client.PostAsync(BaseUrl, form).Result.Content.ReadAsStringAsync().Result);
         }
 

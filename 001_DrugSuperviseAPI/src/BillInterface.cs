@@ -184,9 +184,7 @@ namespace DrugSuperviseAPI
         public static int GetKeyCode(ref string uKeyCode, ref string sKeyCode, ref string errorInfo)
         {
             int ret = 0;
-            // Reports failure with 1 when either code is empty. A null code, left by a failed
-            // Init, is not caught here because only "" is compared.
-            if (uKey == "" || sKey == "")
+            if (string.IsNullOrEmpty(uKey) || string.IsNullOrEmpty(sKey))
             {
                 errorInfo = "您未初始化？";
                 ret = 1;
@@ -588,9 +586,7 @@ namespace DrugSuperviseAPI
                 case "queryDrugInfoFromBillCode": serviceApiName = "quDrugFromBillCodeWS"; break;
                 case "queryStoreInfoFromBillDate": serviceApiName = "quStoreFromBillDateWS"; break;
                 case "queryDrugInfoFromCodeList": serviceApiName = "quDrugFromCodesWS"; break;
-                // The mapped value ends with a trailing space, so it differs from
-                // "quRelationFromCodeWS".
-                case "queryCodeRelationFromOneCode": serviceApiName = "quRelationFromCodeWS "; break;
+                case "queryCodeRelationFromOneCode": serviceApiName = "quRelationFromCodeWS"; break;
                 case "modMyEntPartner": serviceApiName = "modMyPartnerWS"; break;
                 case "deleteMyEntPartner": serviceApiName = "delMyPartnerWS"; break;
                 case "phoneUploadInBillInfo": serviceApiName = "phoneUploadInBillInfo"; break;
@@ -728,11 +724,15 @@ namespace DrugSuperviseAPI
                         break;
                     case "queryUperEntChkOutInfoListT":
                     case "queryUperEntChkOutInfoList":
-                        // billType is read without a null check; a missing field throws
-                        // NullReferenceException. An empty value is accepted.
+                        // An empty billType is accepted.
                         JToken billType = jObject["billType"];
 
-                        if (billType.ToString() != "" && !InOutBillType.Contains(billType.ToString()))
+                        if (billType == null)
+                        {
+                            sb.Append("[billType缺少字段属性]");
+                            break;
+                        }
+                        else if (billType.ToString() != "" && !InOutBillType.Contains(billType.ToString()))
                         {
                             sb.Append("[dataType类型不符，未知的单据类型]");
                             break;
@@ -1272,6 +1272,11 @@ namespace DrugSuperviseAPI
                                     else if (saveFlag.ToString() != "2" && saveFlag.ToString() != "3")
                                     {
                                         sb.Append("[saveFlag格式有误，固定值为“2，3”]");
+                                        break;
+                                    }
+                                    else if (saveFlag.ToString() == "2" && partnerCustomNo == null)
+                                    {
+                                        sb.Append("[partnerCustomNo缺少字段属性]");
                                         break;
                                     }
                                     else if (saveFlag.ToString() == "2" && partnerCustomNo.ToString() == "")
@@ -2113,8 +2118,7 @@ namespace DrugSuperviseAPI
         /// <returns></returns>
         public static string queryCodeRelationFromOneCode(string input)
         {
-            // The service name ends with a trailing space, the same as in the mapping table.
-            return DoAction("quRelationFromCodeWS ", input);
+            return DoAction("quRelationFromCodeWS", input);
 
         }
         /// <summary>

@@ -109,9 +109,7 @@ namespace DrugSuperviseAPI
                 // 生产入库 
                 case "PRODUCEWAREHOUSEIN":
                 case "101":
-                    // strTt has only two characters, so it can never equal "181" and this branch
-                    // always returns false.
-                    if (strTt == "181")
+                    if (strTt == "18")
                         if ((byte)Convert.ToChar(Billcode.Substring(6, 1)) >= 60)
                         {
                             return true;
@@ -138,7 +136,7 @@ namespace DrugSuperviseAPI
                 // 退货入库
                 case "RETURNWAREHOUSEIN":
                 case "103":
-                    if (strTt == "181")
+                    if (strTt == "18")
                         if ((byte)Convert.ToChar(Billcode.Substring(6, 1)) >= 60)
                         {
                             return true;
@@ -269,7 +267,7 @@ namespace DrugSuperviseAPI
                 case "PRODUCEWAREHOUSEOUT":
                 case "208":
                     //值为 18 1
-                    if (strTt == "181")
+                    if (strTt == "18")
                         if ((byte)Convert.ToChar(Billcode.Substring(6, 1)) >= 60)
                         {
                             return true;

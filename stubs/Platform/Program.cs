@@ -80,7 +80,7 @@ namespace PlatformStandIn
                 {
                     if (path.EndsWith("/requestEntrance"))
                     {
-                        reply = Request((request.Headers["serviceName"] ?? "").Trim(), request.Headers["tokenId"] ?? "", body).ToString(Formatting.None);
+                        reply = Request(request.Headers["serviceName"] ?? "", request.Headers["tokenId"] ?? "", body).ToString(Formatting.None);
                     }
                     else if (path.StartsWith("/AutoUpdate/UpdateService.asmx"))
                     {

@@ -397,19 +397,19 @@ namespace EVTARIA.Service.MultiMix.Business
             try
             {
                 #region 数据访问对象
-                // Rebuilds the EntPartner table from the platform: the table is cleared, a one-row
-                // query reads totalRecords, pages of 50 are fetched and inserted, and every stored
+                // Rebuilds the EntPartner table from the platform: a one-row query reads
+                // totalRecords, the table is cleared, pages of 50 are fetched and inserted, and every stored
                 // row is then read back and wrapped in one entPartnerList array. The stored rows
                 // are the platform's partner objects as JSON text, which GetEntPartner later turns
                 // into EntPartner objects.
                 EntPartnerAccess access = new EntPartnerAccess();
                 #endregion
-                access.ClearData();
                //每次同步往来单位，先将数据库清空，再从文件服务器读取
                 string ret = queryMyEntPartnerList("{\"partnerName\": \"\",\"partnerCustomNo\": \"\",\"partnerCapitalName\": \"\",\"partnerSeqNo\": \"\",\"beginDate\": \"\",\"endDate\": \"\",\"curPage\": 1,\"pageSize\": 1,\"orderby\": \"\",\"orderType\": 1}");
                 JObject jObj = (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(ret);
                 if (jObj["retCode"].ToString() == "1000")
                 {
+                    access.ClearData();
                     // With 120 partners, 120 / 50.0 = 2.4 rounds up to 3 requests for pages 1, 2
                     // and 3; 0 partners gives 0 requests and an empty table.
                     int totalRows = Convert.ToInt32(jObj["retObj"]["pageResponse"]["totalRecords"]);//总记录数
@@ -441,9 +441,14 @@ namespace EVTARIA.Service.MultiMix.Business
                                     strSql.Append(" union all select '" + EscapeSqlValue(obj.ToString()) + "'");
                                 }
                             }
-                            // The page counter advances only after a 1000 page reply.
+                            // The page counter advances only after a 1000 page reply; any other
+                            // page reply ends the sync with that reply.
                             access.Insert(strSql.ToString());
                             i++;
+                        }
+                        else
+                        {
+                            return re;
                         }
                     }
                     // The reply is built from what is now in the table, not from the page results,
@@ -468,6 +473,10 @@ namespace EVTARIA.Service.MultiMix.Business
                         }
                         sql.Append("]}");
                     }
+                    else
+                    {
+                        sql.Append("{\"entPartnerList\": []}");
+                    }
                     string resJson = "{\"retCode\": 1000,\"retDetail\": \"同步成功\",\"retMessage\": \"调用成功\",\"retObj\": " + sql.ToString() + "}";
                     return resJson;
                 }
@@ -475,6 +484,7 @@ namespace EVTARIA.Service.MultiMix.Business
                 {
                     // 1001 on the size query is answered with a fixed message telling the user to
                     // add partners on the platform first.
+                    access.ClearData();
                     return "{\"retCode\": 1001,\"retDetail\": \"\",\"retMessage\": \"当前在监管网您没有添加任何单位，请使用添加功能添加往来单位\",\"retObj\": \"\"}";
                 }
                 else
@@ -629,11 +639,14 @@ namespace EVTARIA.Service.MultiMix.Business
                     foreach (var ent in entList)
                     {
                         // saveFlag 2 entries only change the custom number of the cached partner
-                        // found by partnerSeqNo.
+                        // found by partnerSeqNo, if it is cached.
                         if (ent["saveFlag"].ToString() == "2")
                         {
                             EntPartner apart = entPartners.Find(e => e.partnerSeqNo == ent["partnerSeqNo"].ToString());
-                            apart.partnerCustomNo = ent["partnerCustomNo"].ToString();
+                            if (apart != null)
+                            {
+                                apart.partnerCustomNo = ent["partnerCustomNo"].ToString();
+                            }
                         }
                         else if (ent["saveFlag"].ToString() == "3")
                         {
@@ -870,8 +883,8 @@ namespace EVTARIA.Service.MultiMix.Business
                             sql.Append("\"uploadState\":\"" +dt.Rows[i]["UploadState"].ToString() + "\",\"uploadDate\":\"" + dt.Rows[i]["UploadDate"].ToString() + "\",\"processState\": \"" + dt.Rows[i]["ProcessState"].ToString() + "\",\"processNoteInfo\": \"" + (processlists == null ? "" : processlists[0]["noteInfo"].ToString()) + "\",\"processDate\": \"" + dt.Rows[i]["ProcessDate"].ToString() + "\",");
                             // userId and comment come from the client's original input, not from
                             // the request that was sent.
-                            sql.Append("\"userId\": \"" + inParam["uploadBillInfo"]["userId"] + "\",");
-                            sql.Append("\"comment\": \"" + inParam["uploadBillInfo"]["comment"] + "\"}");
+                            sql.Append("\"userId\": " + Newtonsoft.Json.JsonConvert.ToString((string)inParam["uploadBillInfo"]["userId"]) + ",");
+                            sql.Append("\"comment\": " + Newtonsoft.Json.JsonConvert.ToString((string)inParam["uploadBillInfo"]["comment"]) + "}");
                             if (i != dt.Rows.Count - 1)
                             {
                                 sql.Append(",");
@@ -1214,7 +1227,8 @@ namespace EVTARIA.Service.MultiMix.Business
                     int currentSaveTime = access.GetSynDrugCurrentTime();
                     // _1424Time counts consecutive pages answered with 1423, 1424, 1425 or 1426; a
                     // 1000 or 1001 reply resets it, and the third in a row stops the run with 3005
-                    // while the saved page stays at the failing one.
+                    // while the saved page stays at the failing one. Any other reply stops the run
+                    // at once and is returned as it is.
                     int _1424Time = 0;
                     int i = currentSaveTime;
                     while (i <= num)//循环请求
@@ -1288,9 +1302,12 @@ namespace EVTARIA.Service.MultiMix.Business
                             }
                             tl.CreatLog("**************************************resCodeNum:" + resCodeNum);
                             // DrugInfo rows for the whole page go in one statement with no row
-                            // limit, followed by the remaining code rows.
+                            // limit, followed by the remaining code rows, if any.
                             access.ExecuteSQL(strSql.ToString());
-                            access.ExecuteSQL(strSql2.ToString());
+                            if (resCodeNum > 0)
+                            {
+                                access.ExecuteSQL(strSql2.ToString());
+                            }
                             // On the last page the incremental sync's start time is set to now, so
                             // synDrugDifferentList later asks only for changes after this full
                             // load.
@@ -1316,6 +1333,10 @@ namespace EVTARIA.Service.MultiMix.Business
                         if (reJson["retCode"].ToString() == "1423" || reJson["retCode"].ToString() == "1424" || reJson["retCode"].ToString() == "1425" || reJson["retCode"].ToString() == "1426")
                         {
                             _1424Time++;
+                        }
+                        else if (reJson["retCode"].ToString() != "1000" && reJson["retCode"].ToString() != "1001")
+                        {
+                            return re2;
                         }
                         if (_1424Time == 3)
                         {
@@ -1425,15 +1446,15 @@ namespace EVTARIA.Service.MultiMix.Business
                                         strSql.Append(" union all select " + strWhere + ",'" + EscapeSqlValue(subType.approveNo) + "','" + EscapeSqlValue(subType.prodSeqNo) + "','" + EscapeSqlValue(subType.subTypeNo) + "','" + EscapeSqlValue(subType.drugEntBaseInfoId) + "','" + EscapeSqlValue(subType.prepnSpec) + "','" + EscapeSqlValue(subType.prepnDesc) + "','" + EscapeSqlValue(subType.prepnUnit) + "','" + EscapeSqlValue(subType.packageSpec) + "','" + EscapeSqlValue(subType.packUnit) + "'");
                                         if (flag)
                                         {
-                                            strWhere2.Append(",'" + EscapeSqlValue(subType.prodSeqNo) + "'");
+                                            strWhere2.Append((strWhere2.Length > 0 ? "," : "") + "'" + EscapeSqlValue(subType.prodSeqNo) + "'");
                                         }
                                     }
                                     foreach (DrugResCode resCode in subType.resCodeList)
                                     {
-                                        // Here the first code row is the first code of the first
-                                        // sub type of the first product; every later one is joined
-                                        // with union all. This method has no 500-row split.
-                                        if (lists.IndexOf(drug) == 0 && drug.subTypeList.IndexOf(subType) == 0 && subType.resCodeList.IndexOf(resCode) == 0)
+                                        // The first code row of the page opens with select; every
+                                        // later one is joined with union all. This method has no
+                                        // 500-row split.
+                                        if (!strSql2.ToString().Contains(" select "))
                                         {
                                             strSql2.Append(" select " + "'" + EscapeSqlValue(subType.prodSeqNo) + "','" + EscapeSqlValue(resCode.pkgRatio) + "','" + EscapeSqlValue(resCode.resCode) + "','" + EscapeSqlValue(resCode.codeLevel) + "','" + EscapeSqlValue(resCode.codePrefix) + "'");
                                         }
@@ -1452,7 +1473,10 @@ namespace EVTARIA.Service.MultiMix.Business
                                 access.ExecuteSQL("delete from DrugRelationCode where prodSeqNo in (" + strWhere2 + ")");
                             }
                             access.ExecuteSQL(strSql.ToString());
-                            access.ExecuteSQL(strSql2.ToString());
+                            if (strSql2.ToString().Contains(" select "))
+                            {
+                                access.ExecuteSQL(strSql2.ToString());
+                            }
                             if (i == totalnum)
                             {
                                 // endDateTime, not the current time, is saved, so the next window
@@ -1476,6 +1500,10 @@ namespace EVTARIA.Service.MultiMix.Business
                         if (reJson["retCode"].ToString() == "1423" || reJson["retCode"].ToString() == "1424" || reJson["retCode"].ToString() == "1425" || reJson["retCode"].ToString() == "1426")
                         {
                             _1424Time++;
+                        }
+                        else if (reJson["retCode"].ToString() != "1000" && reJson["retCode"].ToString() != "1001")
+                        {
+                            return re2;
                         }
                         if (_1424Time == 3)
                         {
@@ -1589,7 +1617,7 @@ namespace EVTARIA.Service.MultiMix.Business
         /// <summary>
         /// 升级服务地址，配置项 UpdateServiceUrl 可改
         /// </summary>
-        private static readonly string UpdateServiceUrl = System.Configuration.ConfigurationManager.AppSettings["UpdateServiceUrl"] ?? "http://updates.example/AutoUpdate/UpdateService.asmx";
+        private static readonly string UpdateServiceUrl = System.Configuration.ConfigurationManager.AppSettings["UpdateServiceUrl"] ?? "https://updates.example/AutoUpdate/UpdateService.asmx";
         public static void ClearUkeyNoDownInfo(string uKeyNo)
         {
             // Plain HTTP GET form of the ClearUkeyNoDownInfo call that actSKEY makes through
@@ -1787,10 +1815,10 @@ namespace EVTARIA.Service.MultiMix.Business
                             _102Data.SetAttribute("UpperCorpOrderID", "");
                             _102DF.AppendChild(_102Data);
                         }
-                        // File names carry in or out, the bill type and the time to the second in
-                        // 12-hour form, e.g. in_102_ then the date, a space and hh-mm-ss; that
-                        // space is what the resend renaming must not cut at.
-                        dirpath = disk + "/XMLTempletUpload/in_102_" + System.DateTime.Now.ToString("yyyy-MM-dd hh-mm-ss") + ".xml";
+                        // File names carry in or out, the bill type and the time to the millisecond
+                        // in 24-hour form, e.g. in_102_ then the date, a space and HH-mm-ss-fff;
+                        // that space is what the resend renaming must not cut at.
+                        dirpath = disk + "/XMLTempletUpload/in_102_" + System.DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss-fff") + ".xml";
                         break;
                     case "103":
                         json.Append("\"partnerIdRecv\": \"" + entSeqNo + "\",\"entSeqNoRecv\": \"" + entFullName + "\",\"partnerIdSend\": \"" + uploadObj.uploadBillInfo.partnerId + "\",\"entSeqNoSend\": \"" + uploadObj.uploadBillInfo.partnerName + "\",");
@@ -1817,7 +1845,7 @@ namespace EVTARIA.Service.MultiMix.Business
                             _103Data.SetAttribute("CustomerID", uploadObj.uploadBillInfo.cardNo);
                             _103DF.AppendChild(_103Data);
                         }
-                        dirpath = disk + "/XMLTempletUpload/in_103_" + System.DateTime.Now.ToString("yyyy-MM-dd hh-mm-ss") + ".xml";
+                        dirpath = disk + "/XMLTempletUpload/in_103_" + System.DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss-fff") + ".xml";
                         break;
                     case "107":
                         json.Append("\"partnerIdRecv\": \"" + entSeqNo + "\",\"entSeqNoRecv\": \"" + entFullName + "\",\"partnerIdSend\": \"" + uploadObj.uploadBillInfo.partnerId + "\",\"entSeqNoSend\": \"" + uploadObj.uploadBillInfo.partnerName + "\",");
@@ -1837,7 +1865,7 @@ namespace EVTARIA.Service.MultiMix.Business
                             _107Data.SetAttribute("UpperCorpOrderID", "");
                             _107DF.AppendChild(_107Data);
                         }
-                        dirpath = disk + "/XMLTempletUpload/in_107_" + System.DateTime.Now.ToString("yyyy-MM-dd hh-mm-ss") + ".xml";
+                        dirpath = disk + "/XMLTempletUpload/in_107_" + System.DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss-fff") + ".xml";
                         break;
                     case "202":
                         json.Append("\"partnerIdRecv\": \"" + uploadObj.uploadBillInfo.partnerId + "\",\"entSeqNoRecv\": \"" + uploadObj.uploadBillInfo.partnerName + "\",\"partnerIdSend\": \"" + entSeqNo + "\",\"entSeqNoSend\": \"" + entFullName + "\",");
@@ -1861,7 +1889,7 @@ namespace EVTARIA.Service.MultiMix.Business
                             _202Data.SetAttribute("Code", obj.Barcode);
                             _202DF.AppendChild(_202Data);
                         }
-                        dirpath = disk + "/XMLTempletUpload/out_202_" + System.DateTime.Now.ToString("yyyy-MM-dd hh-mm-ss") + ".xml";
+                        dirpath = disk + "/XMLTempletUpload/out_202_" + System.DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss-fff") + ".xml";
                         break;
                     case "205":
                         json.Append("\"partnerIdRecv\": \"" + uploadObj.uploadBillInfo.partnerId + "\",\"entSeqNoRecv\": \"" + uploadObj.uploadBillInfo.partnerName + "\",\"partnerIdSend\": \"" + entSeqNo + "\",\"entSeqNoSend\": \"" + entFullName + "\",");
@@ -1887,7 +1915,7 @@ namespace EVTARIA.Service.MultiMix.Business
                             _205Data.SetAttribute("Code", obj.Barcode);
                             _205DF.AppendChild(_205Data);
                         }
-                        dirpath = disk + "/XMLTempletUpload/out_205_" + System.DateTime.Now.ToString("yyyy-MM-dd hh-mm-ss") + ".xml";
+                        dirpath = disk + "/XMLTempletUpload/out_205_" + System.DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss-fff") + ".xml";
                         break;
                     case "206":
                         json.Append("\"partnerIdRecv\": \"" + uploadObj.uploadBillInfo.partnerId + "\",\"entSeqNoRecv\": \"" + uploadObj.uploadBillInfo.partnerName + "\",\"partnerIdSend\": \"" + entSeqNo + "\",\"entSeqNoSend\": \"" + entFullName + "\",");
@@ -1906,7 +1934,7 @@ namespace EVTARIA.Service.MultiMix.Business
                             _206Data.SetAttribute("Code", obj.Barcode);
                             _206DF.AppendChild(_206Data);
                         }
-                        dirpath = disk + "/XMLTempletUpload/out_206_" + System.DateTime.Now.ToString("yyyy-MM-dd hh-mm-ss") + ".xml";
+                        dirpath = disk + "/XMLTempletUpload/out_206_" + System.DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss-fff") + ".xml";
                         break;
                     case "209":
                         json.Append("\"partnerIdRecv\": \"" + uploadObj.uploadBillInfo.partnerId + "\",\"entSeqNoRecv\": \"" + uploadObj.uploadBillInfo.partnerName + "\",\"partnerIdSend\": \"" + entSeqNo + "\",\"entSeqNoSend\": \"" + entFullName + "\",");
@@ -1925,7 +1953,7 @@ namespace EVTARIA.Service.MultiMix.Business
                             _209Data.SetAttribute("Code", obj.Barcode);
                             _209DF.AppendChild(_209Data);
                         }
-                        dirpath = disk + "/XMLTempletUpload/out_209_" + System.DateTime.Now.ToString("yyyy-MM-dd hh-mm-ss") + ".xml";
+                        dirpath = disk + "/XMLTempletUpload/out_209_" + System.DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss-fff") + ".xml";
                         break;
                     case "321":
                         // 321 leaves both receiver fields empty; its Data elements carry the card
@@ -1947,7 +1975,7 @@ namespace EVTARIA.Service.MultiMix.Business
                             _321Data.SetAttribute("CustomerID", uploadObj.uploadBillInfo.cardNo);
                             _321DF.AppendChild(_321Data);
                         }
-                        dirpath = disk + "/XMLTempletUpload/out_321_" + System.DateTime.Now.ToString("yyyy-MM-dd hh-mm-ss") + ".xml";
+                        dirpath = disk + "/XMLTempletUpload/out_321_" + System.DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss-fff") + ".xml";
                         break;
                     #endregion
                 }
@@ -1981,7 +2009,7 @@ namespace EVTARIA.Service.MultiMix.Business
                             _e101Data.SetAttribute("FromCorpID", "");
                             _e101DF.AppendChild(_e101Data);
                         }
-                        dirpath = disk + "/GeneralXMLTempletUpload/in_101_" + System.DateTime.Now.ToString("yyyy-MM-dd hh-mm-ss") + ".xml";
+                        dirpath = disk + "/GeneralXMLTempletUpload/in_101_" + System.DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss-fff") + ".xml";
                         break;
                     case "102":
                         json.Append("\"partnerIdRecv\": \"" + entSeqNo + "\",\"entSeqNoRecv\": \"" + entFullName + "\",\"partnerIdSend\": \"" + uploadObj.uploadBillInfo.partnerId + "\",\"entSeqNoSend\": \"" + uploadObj.uploadBillInfo.partnerName + "\",");
@@ -1997,7 +2025,7 @@ namespace EVTARIA.Service.MultiMix.Business
                             _e102Data.SetAttribute("FromCorpID", "");
                             _e102DF.AppendChild(_e102Data);
                         }
-                        dirpath = disk + "/GeneralXMLTempletUpload/in_102_" + System.DateTime.Now.ToString("yyyy-MM-dd hh-mm-ss") + ".xml";
+                        dirpath = disk + "/GeneralXMLTempletUpload/in_102_" + System.DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss-fff") + ".xml";
                         break;
                     case "103":
                         json.Append("\"partnerIdRecv\": \"" + entSeqNo + "\",\"entSeqNoRecv\": \"" + entFullName + "\",\"partnerIdSend\": \"" + uploadObj.uploadBillInfo.partnerId + "\",\"entSeqNoSend\": \"" + uploadObj.uploadBillInfo.partnerName + "\",");
@@ -2013,7 +2041,7 @@ namespace EVTARIA.Service.MultiMix.Business
                             _e103Data.SetAttribute("FromCorpID", "");
                             _e103DF.AppendChild(_e103Data);
                         }
-                        dirpath = disk + "/GeneralXMLTempletUpload/in_103_" + System.DateTime.Now.ToString("yyyy-MM-dd hh-mm-ss") + ".xml";
+                        dirpath = disk + "/GeneralXMLTempletUpload/in_103_" + System.DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss-fff") + ".xml";
                         break;
                     case "104":
                         json.Append("\"partnerIdRecv\": \"" + entSeqNo + "\",\"entSeqNoRecv\": \"" + entFullName + "\",\"partnerIdSend\": \"" + uploadObj.uploadBillInfo.partnerId + "\",\"entSeqNoSend\": \"" + uploadObj.uploadBillInfo.partnerName + "\",");
@@ -2029,7 +2057,7 @@ namespace EVTARIA.Service.MultiMix.Business
                             _e104Data.SetAttribute("FromCorpID", "");
                             _e104DF.AppendChild(_e104Data);
                         }
-                        dirpath = disk + "/GeneralXMLTempletUpload/in_104_" + System.DateTime.Now.ToString("yyyy-MM-dd hh-mm-ss") + ".xml";
+                        dirpath = disk + "/GeneralXMLTempletUpload/in_104_" + System.DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss-fff") + ".xml";
                         break;
                     case "201":
                         json.Append("\"partnerIdRecv\": \"" + uploadObj.uploadBillInfo.partnerId + "\",\"entSeqNoRecv\": \"" + uploadObj.uploadBillInfo.partnerName + "\",\"partnerIdSend\": \"" + entSeqNo + "\",\"entSeqNoSend\": \"" + entFullName + "\",");
@@ -2045,7 +2073,7 @@ namespace EVTARIA.Service.MultiMix.Business
                             _o201Data.SetAttribute("ToCorpID", "");
                             _o201DF.AppendChild(_o201Data);
                         }
-                        dirpath = disk + "/GeneralXMLTempletUpload/out_201_" + System.DateTime.Now.ToString("yyyy-MM-dd hh-mm-ss") + ".xml";
+                        dirpath = disk + "/GeneralXMLTempletUpload/out_201_" + System.DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss-fff") + ".xml";
                         break;
                     case "202":
                         json.Append("\"partnerIdRecv\": \"" + uploadObj.uploadBillInfo.partnerId + "\",\"entSeqNoRecv\": \"" + uploadObj.uploadBillInfo.partnerName + "\",\"partnerIdSend\": \"" + entSeqNo + "\",\"entSeqNoSend\": \"" + entFullName + "\",");
@@ -2061,7 +2089,7 @@ namespace EVTARIA.Service.MultiMix.Business
                             _o202Data.SetAttribute("ToCorpID", "");
                             _o202DF.AppendChild(_o202Data);
                         }
-                        dirpath = disk + "/GeneralXMLTempletUpload/out_202_" + System.DateTime.Now.ToString("yyyy-MM-dd hh-mm-ss") + ".xml";
+                        dirpath = disk + "/GeneralXMLTempletUpload/out_202_" + System.DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss-fff") + ".xml";
                         break;
                     case "203":
                         json.Append("\"partnerIdRecv\": \"" + uploadObj.uploadBillInfo.partnerId + "\",\"entSeqNoRecv\": \"" + uploadObj.uploadBillInfo.partnerName + "\",\"partnerIdSend\": \"" + entSeqNo + "\",\"entSeqNoSend\": \"" + entFullName + "\",");
@@ -2077,7 +2105,7 @@ namespace EVTARIA.Service.MultiMix.Business
                             _o203Data.SetAttribute("ToCorpID", "");
                             _o203DF.AppendChild(_o203Data);
                         }
-                        dirpath = disk + "/GeneralXMLTempletUpload/out_203_" + System.DateTime.Now.ToString("yyyy-MM-dd hh-mm-ss") + ".xml";
+                        dirpath = disk + "/GeneralXMLTempletUpload/out_203_" + System.DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss-fff") + ".xml";
                         break;
                     case "204":
                         json.Append("\"partnerIdRecv\": \"" + uploadObj.uploadBillInfo.partnerId + "\",\"entSeqNoRecv\": \"" + uploadObj.uploadBillInfo.partnerName + "\",\"partnerIdSend\": \"" + entSeqNo + "\",\"entSeqNoSend\": \"" + entFullName + "\",");
@@ -2093,7 +2121,7 @@ namespace EVTARIA.Service.MultiMix.Business
                             _o204Data.SetAttribute("ToCorpID", "");
                             _o204DF.AppendChild(_o204Data);
                         }
-                        dirpath = disk + "/GeneralXMLTempletUpload/out_204_" + System.DateTime.Now.ToString("yyyy-MM-dd hh-mm-ss") + ".xml";
+                        dirpath = disk + "/GeneralXMLTempletUpload/out_204_" + System.DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss-fff") + ".xml";
                         break;
                     case "205":
                         json.Append("\"partnerIdRecv\": \"" + uploadObj.uploadBillInfo.partnerId + "\",\"entSeqNoRecv\": \"" + uploadObj.uploadBillInfo.partnerName + "\",\"partnerIdSend\": \"" + entSeqNo + "\",\"entSeqNoSend\": \"" + entFullName + "\",");
@@ -2109,7 +2137,7 @@ namespace EVTARIA.Service.MultiMix.Business
                             _o205Data.SetAttribute("ToCorpID", "");
                             _o205DF.AppendChild(_o205Data);
                         }
-                        dirpath = disk + "/GeneralXMLTempletUpload/out_205_" + System.DateTime.Now.ToString("yyyy-MM-dd hh-mm-ss") + ".xml";
+                        dirpath = disk + "/GeneralXMLTempletUpload/out_205_" + System.DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss-fff") + ".xml";
                         break;
                     case "206":
                         json.Append("\"partnerIdRecv\": \"" + uploadObj.uploadBillInfo.partnerId + "\",\"entSeqNoRecv\": \"" + uploadObj.uploadBillInfo.partnerName + "\",\"partnerIdSend\": \"" + entSeqNo + "\",\"entSeqNoSend\": \"" + entFullName + "\",");
@@ -2125,7 +2153,7 @@ namespace EVTARIA.Service.MultiMix.Business
                             _o206Data.SetAttribute("ToCorpID", "");
                             _o206DF.AppendChild(_o206Data);
                         }
-                        dirpath = disk + "/GeneralXMLTempletUpload/out_206_" + System.DateTime.Now.ToString("yyyy-MM-dd hh-mm-ss") + ".xml";
+                        dirpath = disk + "/GeneralXMLTempletUpload/out_206_" + System.DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss-fff") + ".xml";
                         break;
                     case "207":
                         json.Append("\"partnerIdRecv\": \"" + uploadObj.uploadBillInfo.partnerId + "\",\"entSeqNoRecv\": \"" + uploadObj.uploadBillInfo.partnerName + "\",\"partnerIdSend\": \"" + entSeqNo + "\",\"entSeqNoSend\": \"" + entFullName + "\",");
@@ -2141,7 +2169,7 @@ namespace EVTARIA.Service.MultiMix.Business
                             _o207Data.SetAttribute("ToCorpID", "");
                             _o207DF.AppendChild(_o207Data);
                         }
-                        dirpath = disk + "/GeneralXMLTempletUpload/out_207_" + System.DateTime.Now.ToString("yyyy-MM-dd hh-mm-ss") + ".xml";
+                        dirpath = disk + "/GeneralXMLTempletUpload/out_207_" + System.DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss-fff") + ".xml";
                         break;
                     #endregion
                 }
@@ -2149,8 +2177,8 @@ namespace EVTARIA.Service.MultiMix.Business
             #region 文件加密保存
             // The XML text is encrypted with the stored key and written as code, then key, then
             // ciphertext in one string, replacing any file of the same name. With no stored key
-            // record nothing is written and a log entry is made, while the path and request are
-            // still returned.
+            // record nothing is written, a log entry is made and the upload stops with an error
+            // reply.
             EncryptAccess access = new EncryptAccess();
             Encrypt enc = access.GetEncryptInfo();
             if (enc != null)
@@ -2167,6 +2195,8 @@ namespace EVTARIA.Service.MultiMix.Business
             {
                 TextLog tl = new TextLog();
                 tl.CreatLog("-------------------------------------上传文件加密失败-------------------------------------：" + Environment.NewLine + "调用方法名称：uploadInOutBillInfo" + Environment.NewLine + "失败可能原因：未找到用于加密的密钥" + Environment.NewLine + "时间:" + DateTime.Now.ToString() + Environment.NewLine + Environment.NewLine + Environment.NewLine);
+                buildUploadJson = "{\"retCode\": 3001,\"retDetail\": \"未找到用于加密的密钥\",\"retMessage\": \"上传文件加密失败\",\"retObj\": null}";
+                return "";
             }
             #endregion
             // strJson is the same builder as json, so this append completes the request that
@@ -2341,7 +2371,7 @@ namespace EVTARIA.Service.MultiMix.Business
                         {
                             flag = true;
                         }
-                        else if (System.DateTime.Now >= uploaddate.AddMinutes((currentRequstTime - 1) * 2))
+                        else if (currentRequstTime != 1 && currentRequstTime != 6 && System.DateTime.Now >= uploaddate.AddMinutes((currentRequstTime - 1) * 2))
                         {
                             flag = true;
                         }

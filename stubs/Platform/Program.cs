@@ -27,6 +27,11 @@ namespace PlatformStandIn
         public readonly Dictionary<string, string> Relations = new Dictionary<string, string>();
         /// <summary>UKEY numbers reported in use by SaveCertificateState</summary>
         public readonly HashSet<string> CertificateStates = new HashSet<string>();
+        /// <summary>
+        /// Set by the tests to answer a platform request (service name, input) themselves, as the
+        /// real platform may with an error; null, or a null reply, leaves the request to this class.
+        /// </summary>
+        public Func<string, JObject, JObject> Intercept;
 
         private readonly Dictionary<string, string> activated = new Dictionary<string, string>();
         private readonly Dictionary<string, string> tokens = new Dictionary<string, string>();
@@ -161,6 +166,11 @@ namespace PlatformStandIn
             if (serviceName.EndsWith("TWS"))
             {
                 serviceName = serviceName.Substring(0, serviceName.Length - 3) + "WS";
+            }
+            JObject intercepted = Intercept == null ? null : Intercept(serviceName, input);
+            if (intercepted != null)
+            {
+                return intercepted;
             }
             string uKey = (string)input["uKey"], sKey = (string)input["sKey"], value;
             switch (serviceName)

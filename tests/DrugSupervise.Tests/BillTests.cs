@@ -2,6 +2,8 @@ using System.Data;
 using System.IO;
 using EVTARIA.Service.MultiMix.Business;
 using EVTARIA.Service.MultiMix.DataAccess;
+using EVTARIA.Service.MultiMix.DataAccess.DBUtility;
+using System.Data.SQLite;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -60,6 +62,8 @@ namespace DrugSupervise.Tests
 
             Assert.Equal("1000", service.Call("uploadInOutBillInfoAgain", "{\"billCode\":\"TH-1\"}")["retCode"].ToString());
             ServiceFixture.StartKeyInThisProcess();
+            // the first resend waits a minute after the upload
+            SqliteHelper.ExecuteNonQuery("update UploadBill set UploadDate=@uploadDate where BillCode=@billCode", new SQLiteParameter("@uploadDate", System.DateTime.Now.AddMinutes(-1).ToString("yyyy-MM-dd HH:mm:ss")), new SQLiteParameter("@billCode", "XH-1"));
             DrugSuperviseManager.AgainUploadBillInfo();
             Assert.Equal("succeed", Row("XH-1")["UploadState"].ToString());
             Assert.Equal("2", Row("XH-1")["CurrentRequstTime"].ToString());

@@ -1,5 +1,7 @@
 using System;
+using System.Data.SQLite;
 using EVTARIA.Service.MultiMix.DataAccess;
+using EVTARIA.Service.MultiMix.DataAccess.DBUtility;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -34,6 +36,39 @@ namespace DrugSupervise.Tests
 
             Assert.Equal("阿莫西林胶囊", service.Call("queryDrugInfoFromSeqNo", "{\"proSeqNo\":\"S0001\",\"piatsCode\":\"\"}")["retObj"]["drugProductList"][0]["physicName"].ToString());
             Assert.Equal("S0004", service.Call("queryDrugInfoFromSeqNo", "{\"proSeqNo\":\"\",\"piatsCode\":\"81000050000000000001\"}")["retObj"]["drugProductList"][0]["prodSeqNo"].ToString());
+        }
+
+        [Fact]
+        public void SyncsEndOnARefusedPageAndStoreChangedProductsAndProductsWithoutCodes()
+        {
+            DrugProductAccess access = new DrugProductAccess();
+            access.SaveSynDrugDifferentLastTime(new DateTime(2025, 1, 1));
+            Assert.Equal("1000", service.Call("synDrugDifferentList", "{}")["retCode"].ToString());
+            SqliteHelper.ExecuteNonQuery("delete from DrugInfo where prodSeqNo=@prodSeqNo", new SQLiteParameter("@prodSeqNo", "S0002"));
+            access.SaveSynDrugDifferentLastTime(new DateTime(2025, 1, 1));
+            Assert.Equal("1000", service.Call("synDrugDifferentList", "{}")["retCode"].ToString());
+            Assert.Equal(1, access.GetDrugInfoByID("S0002").Rows.Count);
+            Assert.Equal(1, access.GetDrugInfoByID("S0003").Rows.Count);
+
+            JObject uncoded = JObject.Parse("{\"retCode\":1000,\"retObj\":{\"productList\":[{\"productCode\":\"P0009\",\"physicName\":\"维生素C片\",\"productName\":\"维生素C片\",\"drugType\":\"1\",\"drugTypeName\":\"化学药品\",\"refEntId\":\"R2000002\",\"entName\":\"示例制药股份有限公司\",\"updateDate\":\"2026-11-01 08:00:00\",\"subTypeList\":[{\"approveNo\":\"国药准字H00000009\",\"prodSeqNo\":\"S0009\",\"subTypeNo\":\"1\",\"drugEntBaseInfoId\":\"E2000002\",\"prepnSpec\":\"0.1g\",\"prepnDesc\":\"\",\"prepnUnit\":\"片\",\"packageSpec\":\"100片/瓶\",\"packUnit\":\"瓶\",\"resCodeList\":[]}]}]}}");
+            access.SaveSynDrugCurrentTime(1);
+            try
+            {
+                ServiceFixture.Platform.Intercept = (name, input) => (string)input["pageSize"] == "50" ? ServiceFixture.Refusal(1501, "错误输入参数格式") : null;
+                Assert.Equal("1501", service.Call("synDrugProductList", "{}")["retCode"].ToString());
+                access.SaveSynDrugDifferentLastTime(new DateTime(2025, 1, 1));
+                Assert.Equal("1501", service.Call("synDrugDifferentList", "{}")["retCode"].ToString());
+
+                ServiceFixture.Platform.Intercept = (name, input) => (string)input["pageSize"] == "50" ? uncoded : null;
+                Assert.Equal("1000", service.Call("synDrugProductList", "{}")["retCode"].ToString());
+                access.SaveSynDrugDifferentLastTime(new DateTime(2025, 1, 1));
+                Assert.Equal("1000", service.Call("synDrugDifferentList", "{}")["retCode"].ToString());
+                Assert.Equal(1, access.GetDrugInfoByID("S0009").Rows.Count);
+            }
+            finally
+            {
+                ServiceFixture.Platform.Intercept = null;
+            }
         }
 
         [Fact]

@@ -52,6 +52,22 @@ namespace DrugSupervise.Tests
         }
 
         [Fact]
+        public void SyncEndsWithTheReplyOfAPageThePlatformRefuses()
+        {
+            service.Call("modMyEntPartner", "{\"entPartner\":[" + Partner("3", "E2000003", "") + "]}");
+            ServiceFixture.Platform.Intercept = (name, input) => (string)input["pageSize"] == "50" ? ServiceFixture.Refusal(1425, "网络故障") : null;
+            try
+            {
+                Assert.Equal("1425", service.Call("synMyEntPartnerList", "{}")["retCode"].ToString());
+            }
+            finally
+            {
+                ServiceFixture.Platform.Intercept = null;
+                service.Call("deleteMyEntPartner", "{\"partnerLists\":[{\"partnerSeqNo\":\"E2000003\"}]}");
+            }
+        }
+
+        [Fact]
         public void PartnerAlreadyCachedOrCustomNumberInUseIsRefusedLocally()
         {
             service.Call("modMyEntPartner", "{\"entPartner\":[" + Partner("3", "E2000003", "LS03") + "]}");

@@ -69,6 +69,12 @@ namespace DrugSupervise.Tests
             Assert.Equal(0, DrugSuperviseManager.Init("123456", "123456", ref errorInfo));
         }
 
+        /// <summary>A reply without data, as the platform answers an error.</summary>
+        public static JObject Refusal(int retCode, string retMessage)
+        {
+            return new JObject { ["retCode"] = retCode, ["retDetail"] = "", ["retMessage"] = retMessage, ["retObj"] = null };
+        }
+
         /// <summary>Sends functionName and indata as a POST form and parses the reply.</summary>
         public JObject Call(string functionName, string indata)
         {

@@ -21,6 +21,7 @@ namespace EVTARIA.Service.MultiMix.Server
     public class MultiMixService
     {
         static int _isInit = 0;
+        static readonly object _initLock = new object();
         static TextLog _textLog;
 
       
@@ -72,6 +73,7 @@ namespace EVTARIA.Service.MultiMix.Server
                     string errorinfo = "";
 
                     Definition def = UserManager.GetUserDefinition();
+                    lock (_initLock)
                     while (true)
                     {
                         int retInt = DrugSuperviseManager.Init(def.Ukey, "123456", ref errorinfo);
@@ -103,6 +105,7 @@ namespace EVTARIA.Service.MultiMix.Server
                                     if (!_interInitState)
                                     {
                                         DrugSuperviseManager.DownLoadCertificate(UKEY_ID);
+                                        _interInitState = true;
                                         continue;
                                     }
                                     else
@@ -127,10 +130,11 @@ namespace EVTARIA.Service.MultiMix.Server
                         {
                             string UKEY_ID = "", DEV_NAME = "";
                             if (DrugSuperviseManager.InitUKey(def.Ukey, ref UKEY_ID, ref DEV_NAME) == 0
-                                && (retInt == 1433 || retInt == 1434))
+                                && (retInt == 1433 || retInt == 1434) && !_interInitState)
                                 //UKEY需要下载证书
                             {
                                 DrugSuperviseManager.DownLoadCertificate(UKEY_ID);
+                                _interInitState = true;
                                 continue;
                             }
                             _textLog.CreatLog("retCode=" + retInt + "  errorInfo:" + errorinfo);

@@ -27,13 +27,7 @@ namespace EVTARIA.Service.MultiMix.Server
             {
                 SqliteHelper.ExecuteNonQuery(File.ReadAllText(AppDomain.CurrentDomain.BaseDirectory + "Schema.sql"));
             }
-            string port = UserManager.GetUserDefinition().ServerPort;
-
-            WebServiceHost host = new WebServiceHost(typeof(MultiMixService), new Uri("http://127.0.0.1:" + port + "/MultiMixService.svc/"));
-            WebHttpBinding binding = new WebHttpBinding();
-            binding.ContentTypeMapper = new RawContentTypeMapper();
-            ServiceEndpoint endpoint = host.AddServiceEndpoint(typeof(MultiMixService), binding, "");
-            endpoint.Behaviors.Add(new FormPostBehavior());
+            WebServiceHost host = CreateHost(UserManager.GetUserDefinition().ServerPort);
             host.Open();
 
             int uploadInterval = Convert.ToInt32(ConfigurationManager.AppSettings["AgainUploadBillInfoInterval"]);
@@ -42,6 +36,19 @@ namespace EVTARIA.Service.MultiMix.Server
             processTimer = new Timer(state => DrugSuperviseManager.AgainQueryBillProcess(), null, processInterval, processInterval);
             Console.WriteLine("MultiMixService 已启动：" + host.BaseAddresses[0]);
             Thread.Sleep(Timeout.Infinite);
+        }
+
+        /// <summary>
+        /// MultiMixService at http://127.0.0.1:{port}/MultiMixService.svc/, GET and form POST alike
+        /// </summary>
+        public static WebServiceHost CreateHost(string port)
+        {
+            WebServiceHost host = new WebServiceHost(typeof(MultiMixService), new Uri("http://127.0.0.1:" + port + "/MultiMixService.svc/"));
+            WebHttpBinding binding = new WebHttpBinding();
+            binding.ContentTypeMapper = new RawContentTypeMapper();
+            ServiceEndpoint endpoint = host.AddServiceEndpoint(typeof(MultiMixService), binding, "");
+            endpoint.Behaviors.Add(new FormPostBehavior());
+            return host;
         }
     }
 

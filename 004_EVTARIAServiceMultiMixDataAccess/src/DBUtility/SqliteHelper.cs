@@ -84,14 +84,14 @@ namespace EVTARIA.Service.MultiMix.DataAccess.DBUtility
         public static DataSet ExecuteDataset(string cmdText, params SQLiteParameter[] p)
         {
             DataSet ds = new DataSet();
-            SQLiteCommand cmd = new SQLiteCommand();
+            using (SQLiteCommand cmd = new SQLiteCommand())
 
             //using里从链接池取一个链接，使用完后自动放回池中。
             using (SQLiteConnection conn = SqliteHelper.GetSQLiteConnection())
             {
                 PrepareCommand(cmd, conn, cmdText, p);
 
-                SQLiteDataAdapter da = new SQLiteDataAdapter(cmd);
+                using (SQLiteDataAdapter da = new SQLiteDataAdapter(cmd))
                 // Fill runs inside the using, so the DataSet stays usable after the connection is
                 // returned to the pool.
                 da.Fill(ds);
@@ -142,7 +142,7 @@ namespace EVTARIA.Service.MultiMix.DataAccess.DBUtility
         /// <returns></returns>
         public static int ExecuteNonQuery(string cmdText, params SQLiteParameter[] p)
         {
-            SQLiteCommand cmd = new SQLiteCommand();
+            using (SQLiteCommand cmd = new SQLiteCommand())
 
             // Each call opens its own connection, so separate calls never share a transaction and
             // each statement commits on its own.
@@ -193,7 +193,7 @@ namespace EVTARIA.Service.MultiMix.DataAccess.DBUtility
         /// <returns></returns>
         public static object ExecuteScalar(string cmdText, params SQLiteParameter[] p)
         {
-            SQLiteCommand cmd = new SQLiteCommand();
+            using (SQLiteCommand cmd = new SQLiteCommand())
 
             using (SQLiteConnection conn = SqliteHelper.GetSQLiteConnection())
             {
@@ -233,13 +233,13 @@ namespace EVTARIA.Service.MultiMix.DataAccess.DBUtility
             }
             DataSet ds = new DataSet();
 
-            SQLiteCommand cmd = new SQLiteCommand();
+            using (SQLiteCommand cmd = new SQLiteCommand())
 
             using (SQLiteConnection conn = SqliteHelper.GetSQLiteConnection())
             {
                 PrepareCommand(cmd, conn, cmdText, p);
 
-                SQLiteDataAdapter da = new SQLiteDataAdapter(cmd);
+                using (SQLiteDataAdapter da = new SQLiteDataAdapter(cmd))
                 // pageIndex is 1-based here: page 3 of size 20 skips 40 rows and fills 20 into the
                 // table "result". A pageIndex of 0 gives a negative start, which Fill rejects.
                 da.Fill(ds, (pageIndex - 1) * pageSize, pageSize, "result");

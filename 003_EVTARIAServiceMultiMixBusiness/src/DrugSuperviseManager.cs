@@ -1424,6 +1424,7 @@ namespace EVTARIA.Service.MultiMix.Business
                             strSql2.Append("insert into DrugRelationCode(prodSeqNo,pkgRatio,resCode,codeLevel,codePrefix)");
                             StringBuilder strWhere2 = new StringBuilder();
                             bool flag = false;
+                            int resCodeNum = 0;
                             foreach (DrugProduct drug in lists)
                             {
                                 strWhere = " '" + EscapeSqlValue(drug.productCode) + "','" + EscapeSqlValue(drug.physicName) + "','" + EscapeSqlValue(drug.productName) + "','" + EscapeSqlValue(drug.drugType) + "','" + EscapeSqlValue(drug.drugTypeName) + "','" + EscapeSqlValue(drug.refEntId) + "','" + FilterSQLiteChar(drug.entName) + "','" + EscapeSqlValue(drug.updateDate) + "'";
@@ -1454,7 +1455,7 @@ namespace EVTARIA.Service.MultiMix.Business
                                         // The first code row of the page opens with select; every
                                         // later one is joined with union all. This method has no
                                         // 500-row split.
-                                        if (!strSql2.ToString().Contains(" select "))
+                                        if (resCodeNum == 0)
                                         {
                                             strSql2.Append(" select " + "'" + EscapeSqlValue(subType.prodSeqNo) + "','" + EscapeSqlValue(resCode.pkgRatio) + "','" + EscapeSqlValue(resCode.resCode) + "','" + EscapeSqlValue(resCode.codeLevel) + "','" + EscapeSqlValue(resCode.codePrefix) + "'");
                                         }
@@ -1462,6 +1463,7 @@ namespace EVTARIA.Service.MultiMix.Business
                                         {
                                             strSql2.Append(" union all select " + "'" + EscapeSqlValue(subType.prodSeqNo) + "','" + EscapeSqlValue(resCode.pkgRatio) + "','" + EscapeSqlValue(resCode.resCode) + "','" + EscapeSqlValue(resCode.codeLevel) + "','" + EscapeSqlValue(resCode.codePrefix) + "'");
                                         }
+                                        resCodeNum++;
                                     }
                                 }
                             }
@@ -1473,7 +1475,7 @@ namespace EVTARIA.Service.MultiMix.Business
                                 access.ExecuteSQL("delete from DrugRelationCode where prodSeqNo in (" + strWhere2 + ")");
                             }
                             access.ExecuteSQL(strSql.ToString());
-                            if (strSql2.ToString().Contains(" select "))
+                            if (resCodeNum > 0)
                             {
                                 access.ExecuteSQL(strSql2.ToString());
                             }

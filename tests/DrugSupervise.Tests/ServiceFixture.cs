@@ -35,7 +35,7 @@ namespace DrugSupervise.Tests
             {
                 root = Path.GetDirectoryName(root.TrimEnd('/'));
             }
-            ProgramDirectory = Path.Combine(root, "002_EVTARIAServiceMultiMixServer/bin/Debug/net48");
+            ProgramDirectory = Path.Combine(root, "EVTARIA.Service.MultiMix.Server/bin/Debug/net48");
             File.Delete(Path.Combine(ProgramDirectory, "DrugSupervise.db"));
             File.Delete(Path.Combine(ProgramDirectory, "PiatsHttpPfxSign.pfx"));
             server = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(ProgramDirectory, "EVTARIA.Service.MultiMix.Server.exe") + "\"") { UseShellExecute = false, RedirectStandardOutput = true });

@@ -122,21 +122,21 @@ namespace DrugSuperviseAPI
             byte[] bSKeyPassword = Encoding.UTF8.GetBytes(sKeyPassword);
 
             // Fixed 1024-byte output buffers; the native routine reports how many bytes it wrote
-            // through the ref lengths i1, i2 and i3.
+            // through the ref lengths.
             byte[] UKeyCode = new byte[1024];
             byte[] SKeyCode = new byte[1024];
             byte[] bErrorInfo = new byte[1024];
 
-            int i1 = 0;
-            int i2 = 0;
-            int i3 = 0;
+            int iUKeyCodeLen = 0;
+            int iSKeyCodeLen = 0;
+            int iErrorInfoLen = 0;
 
             // The native Init takes the user key password first, then the server key password.
-            int ret = PiatsInterface.Init(bUKeyPassword, bSKeyPassword, UKeyCode, ref i1, SKeyCode, ref i2, bErrorInfo, ref i3);
+            int ret = PiatsInterface.Init(bUKeyPassword, bSKeyPassword, UKeyCode, ref iUKeyCodeLen, SKeyCode, ref iSKeyCodeLen, bErrorInfo, ref iErrorInfoLen);
 
-            string UKeyCodeStr = Encoding.UTF8.GetString(SubByte(UKeyCode, i1));
-            string SKeyCodeStr = Encoding.UTF8.GetString(SubByte(SKeyCode, i2));
-            errorInfo = Encoding.UTF8.GetString(SubByte(bErrorInfo, i3));
+            string UKeyCodeStr = Encoding.UTF8.GetString(SubByte(UKeyCode, iUKeyCodeLen));
+            string SKeyCodeStr = Encoding.UTF8.GetString(SubByte(SKeyCode, iSKeyCodeLen));
+            errorInfo = Encoding.UTF8.GetString(SubByte(bErrorInfo, iErrorInfoLen));
 
             // Both key codes are stored even when ret reports failure, so after a failed call they
             // may be empty and DoAction will refuse to run.
@@ -162,14 +162,14 @@ namespace DrugSuperviseAPI
             byte[] bUKeyCode = new byte[1024];
             byte[] bErrorInfo = new byte[1024];
 
-            int i1 = 0;
-            int i2 = 0;
+            int iUKeyCodeLen = 0;
+            int iErrorInfoLen = 0;
 
             // Reads the user key serial without touching the stored uKey and sKey.
-            int ret = PiatsInterface.GetUkeyNo(bUKeyPassword, bUKeyCode, ref i1, bErrorInfo, ref i2);
+            int ret = PiatsInterface.GetUkeyNo(bUKeyPassword, bUKeyCode, ref iUKeyCodeLen, bErrorInfo, ref iErrorInfoLen);
 
-            bUKeyCodeStr = Encoding.UTF8.GetString(SubByte(bUKeyCode, i1));
-            errorInfo = Encoding.UTF8.GetString(SubByte(bErrorInfo, i2));
+            bUKeyCodeStr = Encoding.UTF8.GetString(SubByte(bUKeyCode, iUKeyCodeLen));
+            errorInfo = Encoding.UTF8.GetString(SubByte(bErrorInfo, iErrorInfoLen));
 
             return ret;
         }
@@ -215,12 +215,12 @@ namespace DrugSuperviseAPI
             byte[] bKeyCode = new byte[1024];
             byte[] bErrorInfo = new byte[1024];
 
-            int i1 = 0;
-            int i2 = 0;
+            int iKeyCodeLen = 0;
+            int iErrorInfoLen = 0;
 
-            int ret = PiatsInterface.InitUkey(bKeyPassword, bKeyCode, ref i1, bErrorInfo, ref i2);
-            keyCodeStr = Encoding.UTF8.GetString(SubByte(bKeyCode, i1));
-            errorInfo = Encoding.UTF8.GetString(SubByte(bErrorInfo, i2));
+            int ret = PiatsInterface.InitUkey(bKeyPassword, bKeyCode, ref iKeyCodeLen, bErrorInfo, ref iErrorInfoLen);
+            keyCodeStr = Encoding.UTF8.GetString(SubByte(bKeyCode, iKeyCodeLen));
+            errorInfo = Encoding.UTF8.GetString(SubByte(bErrorInfo, iErrorInfoLen));
 
             return ret;
 
@@ -242,12 +242,12 @@ namespace DrugSuperviseAPI
             byte[] bKeyCode = new byte[1024];
             byte[] bErrorInfo = new byte[1024];
 
-            int i1 = 0;
-            int i2 = 0;
+            int iKeyCodeLen = 0;
+            int iErrorInfoLen = 0;
 
-            int ret = PiatsInterface.InitSkey(bKeyPassword, bKeyCode, ref i1, bErrorInfo, ref i2);
-            keyCodeStr = Encoding.UTF8.GetString(SubByte(bKeyCode, i1));
-            errorInfo = Encoding.UTF8.GetString(SubByte(bErrorInfo, i2));
+            int ret = PiatsInterface.InitSkey(bKeyPassword, bKeyCode, ref iKeyCodeLen, bErrorInfo, ref iErrorInfoLen);
+            keyCodeStr = Encoding.UTF8.GetString(SubByte(bKeyCode, iKeyCodeLen));
+            errorInfo = Encoding.UTF8.GetString(SubByte(bErrorInfo, iErrorInfoLen));
 
 
             return ret;

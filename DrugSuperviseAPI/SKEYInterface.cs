@@ -21,15 +21,15 @@ namespace DrugSuperviseAPI
             byte[] bKeyCode = new byte[1024];
             byte[] bErrorInfo = new byte[1024];
 
-            Int32 i1 = 0;
-            Int32 i2 = 0;
+            Int32 iKeyCodeLen = 0;
+            Int32 iErrorInfoLen = 0;
 
-            int ret = InitSkey(bKeyPassword, bKeyCode, ref i1, bErrorInfo, ref i2);
+            int ret = InitSkey(bKeyPassword, bKeyCode, ref iKeyCodeLen, bErrorInfo, ref iErrorInfoLen);
 
-            // Decodes i1 bytes directly, so a reported length larger than 1024 throws
+            // Decodes iKeyCodeLen bytes directly, so a reported length larger than 1024 throws
             // ArgumentOutOfRangeException.
-            bSKeyCodeStr = Encoding.UTF8.GetString(bKeyCode, 0, i1);
-            errorInfo = Encoding.UTF8.GetString(bErrorInfo, 0, i2);
+            bSKeyCodeStr = Encoding.UTF8.GetString(bKeyCode, 0, iKeyCodeLen);
+            errorInfo = Encoding.UTF8.GetString(bErrorInfo, 0, iErrorInfoLen);
             return ret;
         }
     }

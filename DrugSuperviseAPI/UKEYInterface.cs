@@ -38,21 +38,21 @@ namespace DrugSuperviseAPI
             byte[] bKeyCode = new byte[1024];
             byte[] bErrorInfo = new byte[1024];
 
-            Int32 i1 = 0;
-            Int32 i2 = 0;
+            Int32 iKeyCodeLen = 0;
+            Int32 iErrorInfoLen = 0;
             // Keeps -1 when no native call runs, as with keyType "1" or an unknown retType; the
             // lengths then stay 0 and both strings come back empty.
             int ret = -1;
             switch (retType)
             {
                 case 0:
-                    ret = GetUkeyNo(bKeyPassword, bKeyCode, ref i1, bErrorInfo, ref i2);
+                    ret = GetUkeyNo(bKeyPassword, bKeyCode, ref iKeyCodeLen, bErrorInfo, ref iErrorInfoLen);
                     break;
                 case 1:
                     switch (keyType)
                     {
                         case "0":
-                            ret = InitUkey(bKeyPassword, bKeyCode, ref i1, bErrorInfo, ref i2);
+                            ret = InitUkey(bKeyPassword, bKeyCode, ref iKeyCodeLen, bErrorInfo, ref iErrorInfoLen);
                             break;
                         case "1":
                             break;
@@ -62,8 +62,8 @@ namespace DrugSuperviseAPI
 
             }
 
-            bKeyCodeStr = Encoding.UTF8.GetString(SubByte(bKeyCode, i1));
-            errorInfo = Encoding.UTF8.GetString(SubByte(bErrorInfo, i2));
+            bKeyCodeStr = Encoding.UTF8.GetString(SubByte(bKeyCode, iKeyCodeLen));
+            errorInfo = Encoding.UTF8.GetString(SubByte(bErrorInfo, iErrorInfoLen));
             return ret;
 
         }

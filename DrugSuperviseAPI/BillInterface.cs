@@ -271,13 +271,9 @@ namespace DrugSuperviseAPI
                 string apiName = "checkUpdateWS";
                 string inputParam = "{\"versionType\":\"1\",\"status\":\"1\"}";
 
-                string input = inputParam;
-
-
-
                 // Every argument is sent as UTF-8 bytes. HttpRequestAct takes no token, unlike
                 // HttpRequestByIp.
-                inBuf = PiatsInterface.HttpRequestAct(Helper.ConvertUnicodeToUtf8(ipcode), port, Helper.ConvertUnicodeToUtf8(url), Helper.ConvertUnicodeToUtf8(input), Helper.ConvertUnicodeToUtf8(apiName));
+                inBuf = PiatsInterface.HttpRequestAct(Helper.ConvertUnicodeToUtf8(ipcode), port, Helper.ConvertUnicodeToUtf8(url), Helper.ConvertUnicodeToUtf8(inputParam), Helper.ConvertUnicodeToUtf8(apiName));
                 resultData = Helper.PtrToStrUTF8(inBuf);
 
                 JObject retJObject = JObject.Parse(resultData);
@@ -374,10 +370,7 @@ namespace DrugSuperviseAPI
             string resultData = "";
             lock (objLock)
             {
-                string input = inputParam;
-
-
-                inBuf = PiatsInterface.HttpRequestAct(Helper.ConvertUnicodeToUtf8(ipcode), port, Helper.ConvertUnicodeToUtf8(url), Helper.ConvertUnicodeToUtf8(input), Helper.ConvertUnicodeToUtf8(apiName));
+                inBuf = PiatsInterface.HttpRequestAct(Helper.ConvertUnicodeToUtf8(ipcode), port, Helper.ConvertUnicodeToUtf8(url), Helper.ConvertUnicodeToUtf8(inputParam), Helper.ConvertUnicodeToUtf8(apiName));
                 resultData = Helper.PtrToStrUTF8(inBuf);
 
                 // No null check on inBuf here, unlike DoAction.
@@ -2289,17 +2282,17 @@ namespace DrugSuperviseAPI
         public static string uploadInOutBillInfoT(string input)
         {
             string errorjson = "{retCode: 1111,retDetail: \"参数错误：{0}\",retMessage: \"错误输入参数格式\",retObj: null}";
-            JObject jJOject = JObject.Parse(input);
+            JObject jObject = JObject.Parse(input);
 
             // Only the first entry of uploadInBillInfo is used for the file name and the rewrite.
-            string filename = ((JObject)((JArray)jJOject["uploadInBillInfo"])[0])["uploadFileName"].ToString();
+            string filename = ((JObject)((JArray)jObject["uploadInBillInfo"])[0])["uploadFileName"].ToString();
 
 
             string fileContent = "";
-            if (jJOject["uploadModel"] != null && jJOject["uploadModel"].ToString() == "1")
+            if (jObject["uploadModel"] != null && jObject["uploadModel"].ToString() == "1")
             {
                 //base64字符串
-                fileContent = jJOject["fileContent"].ToString();
+                fileContent = jObject["fileContent"].ToString();
             }
             else
             {
@@ -2314,9 +2307,7 @@ namespace DrugSuperviseAPI
                 FileStream fs = new FileStream(filename, FileMode.Open);
 
                 StreamReader sr = new StreamReader(fs);
-                // Encoding and then decoding as UTF-8 yields the same string; what matters is the
-                // text StreamReader read.
-                fileContent = Encoding.UTF8.GetString(Encoding.UTF8.GetBytes(sr.ReadToEnd()));
+                fileContent = sr.ReadToEnd();
                 fs.Flush();
                 fs.Close();
                 sr.Close();
@@ -2357,9 +2348,9 @@ namespace DrugSuperviseAPI
 
 
 
-                ((JObject)((JArray)jJOject["uploadInBillInfo"])[0])["uploadFileName"] = Path.GetFileName(filename) + ".gz";
+                ((JObject)((JArray)jObject["uploadInBillInfo"])[0])["uploadFileName"] = Path.GetFileName(filename) + ".gz";
                 // Replaces any base64 content the caller supplied with the compressed data.
-                jJOject["fileContent"] = Convert.ToBase64String(bytes);
+                jObject["fileContent"] = Convert.ToBase64String(bytes);
             }
             else
             {
@@ -2367,7 +2358,7 @@ namespace DrugSuperviseAPI
             }
 
 
-            return DoAction("upInOutBillTWS", jJOject.ToString());
+            return DoAction("upInOutBillTWS", jObject.ToString());
 
         }
         /// <summary>
@@ -2389,12 +2380,12 @@ namespace DrugSuperviseAPI
         {
 
             string errorjson = "{retCode: 1111,retDetail: \"参数错误：{0}\",retMessage: \"错误输入参数格式\",retObj: null}";
-            JObject jJOject = JObject.Parse(input);
+            JObject jObject = JObject.Parse(input);
 
 
-            string filename = ((JObject)((JArray)jJOject["uploadInBillInfo"])[0])["uploadFileName"].ToString();
+            string filename = ((JObject)((JArray)jObject["uploadInBillInfo"])[0])["uploadFileName"].ToString();
             bool isCompress = true;
-            string entType = ((JObject)((JArray)jJOject["uploadInBillInfo"])[0])["entType"].ToString();
+            string entType = ((JObject)((JArray)jObject["uploadInBillInfo"])[0])["entType"].ToString();
             switch (entType)
             {
                 case "1":
@@ -2413,10 +2404,10 @@ namespace DrugSuperviseAPI
 
             }
             string fileContent = "";
-            if (jJOject["uploadModel"] != null && jJOject["uploadModel"].ToString() == "1")
+            if (jObject["uploadModel"] != null && jObject["uploadModel"].ToString() == "1")
             {
                 //base64字符串
-                fileContent = jJOject["fileContent"].ToString();
+                fileContent = jObject["fileContent"].ToString();
             }
             else
             {
@@ -2429,7 +2420,7 @@ namespace DrugSuperviseAPI
                 FileStream fs = new FileStream(filename, FileMode.Open);
 
                 StreamReader sr = new StreamReader(fs);
-                fileContent = Encoding.UTF8.GetString(Encoding.UTF8.GetBytes(sr.ReadToEnd()));
+                fileContent = sr.ReadToEnd();
                 fs.Flush();
                 fs.Close();
                 sr.Close();
@@ -2467,13 +2458,13 @@ namespace DrugSuperviseAPI
                 {//如果药企压缩后再次传输,2、9企业压缩后再上传
 
                     byte[] bytes = Helper.CompressFileByte(showdatabytes);
-                    ((JObject)((JArray)jJOject["uploadInBillInfo"])[0])["uploadFileName"] = Path.GetFileName(filename) + ".gz";
-                    jJOject["fileContent"] = Convert.ToBase64String(bytes);
+                    ((JObject)((JArray)jObject["uploadInBillInfo"])[0])["uploadFileName"] = Path.GetFileName(filename) + ".gz";
+                    jObject["fileContent"] = Convert.ToBase64String(bytes);
                 }
                 else
                 {//其他企业不压缩后再次传输
-                    ((JObject)((JArray)jJOject["uploadInBillInfo"])[0])["uploadFileName"] = Path.GetFileName(filename);
-                    jJOject["fileContent"] = Convert.ToBase64String(showdatabytes);
+                    ((JObject)((JArray)jObject["uploadInBillInfo"])[0])["uploadFileName"] = Path.GetFileName(filename);
+                    jObject["fileContent"] = Convert.ToBase64String(showdatabytes);
 
                 }
             }
@@ -2484,7 +2475,7 @@ namespace DrugSuperviseAPI
             }
 
 
-            return DoAction("upInOutBillWS", jJOject.ToString());
+            return DoAction("upInOutBillWS", jObject.ToString());
         }
 
         /// <summary>

@@ -302,8 +302,8 @@ namespace EVTARIA.Service.MultiMix.Business
 
                 // The reply must be a JSON object; a reply without retCode makes the indexer
                 // return null and ToString throw, which the catch logs and rethrows.
-                JObject rettCode = (JObject)JsonConvert.DeserializeObject(rett);
-                if (rettCode["retCode"].ToString() == "1000")//激活成功 非是否激活
+                JObject retJson = (JObject)JsonConvert.DeserializeObject(rett);
+                if (retJson["retCode"].ToString() == "1000")//激活成功 非是否激活
                 {
                     UpdateServiceSoapClient client = new UpdateServiceSoapClient();
                     client.SaveCertificateRelation(uKeyNo, sKeyNo);
@@ -311,7 +311,7 @@ namespace EVTARIA.Service.MultiMix.Business
                 
                 // This check is separate from the 1000 test above, so exactly one or none of the
                 // two service calls runs for a given reply.
-                if (rettCode["retCode"].ToString() == "1212" || rettCode["retCode"].ToString() == "1211")
+                if (retJson["retCode"].ToString() == "1212" || retJson["retCode"].ToString() == "1211")
                 {
                     UpdateServiceSoapClient client = new UpdateServiceSoapClient();
                     client.ClearUkeyNoDownInfo(uKeyNo);
@@ -863,7 +863,6 @@ namespace EVTARIA.Service.MultiMix.Business
                             // Only the first uploadInBillInfo entry is read, as uploadCreateXml
                             // builds requests with exactly one entry.
                             JArray uploadInBillInfo = (JArray)uploadInParam["uploadInBillInfo"];
-                            JObject processState = (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(dt.Rows[i]["QueryProcessStateResponse"].ToString());
 
                             JObject inParam = (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(dt.Rows[i]["InParam"].ToString());
 
@@ -1781,9 +1780,7 @@ namespace EVTARIA.Service.MultiMix.Business
 
             string dirpath = string.Empty;//上报文件名称
 
-            // GetHashCode of an enum value returns its underlying integer, so this compares
-            // entType with the numeric value of _EntType.医疗单位.
-            if (entType == EVTARIA.Service.MultiMix.Model._EntType.医疗单位.GetHashCode())
+            if (entType == (int)EVTARIA.Service.MultiMix.Model._EntType.医疗单位)
             {
                 if (!Directory.Exists(disk + "/XMLTempletUpload"))
                 {
@@ -2201,10 +2198,7 @@ namespace EVTARIA.Service.MultiMix.Business
                 return "";
             }
             #endregion
-            // strJson is the same builder as json, so this append completes the request that
-            // buildUploadJson returns.
-            StringBuilder strJson = json;
-            strJson.Append("\"uploadFileName\": \"" + dirpath + "\",\"billInOutDate\": \"" + uploadObj.uploadBillInfo.billInOutDate + "\",\"operIcName\": \"" + uploadObj.uploadBillInfo.userId + "\"}]}");
+            json.Append("\"uploadFileName\": \"" + dirpath + "\",\"billInOutDate\": \"" + uploadObj.uploadBillInfo.billInOutDate + "\",\"operIcName\": \"" + uploadObj.uploadBillInfo.userId + "\"}]}");
             buildUploadJson = json.ToString();
             return dirpath;
         }
@@ -2240,9 +2234,9 @@ namespace EVTARIA.Service.MultiMix.Business
             // Turns each stored PartnerJson row back into an EntPartner; an empty table gives an
             // empty list, which the callers treat as the cue to sync.
             EntPartnerAccess access = new EntPartnerAccess();
-            List<string> entParners = access.SelectAll();
+            List<string> entPartners = access.SelectAll();
             List<EntPartner> partners = new List<EntPartner>();
-            foreach (string obj in entParners)
+            foreach (string obj in entPartners)
             {
                 partners.Add(Newtonsoft.Json.JsonConvert.DeserializeObject<EntPartner>(obj));
             }
@@ -2386,7 +2380,7 @@ namespace EVTARIA.Service.MultiMix.Business
                             // name already carries a suffix, the new one is added after it, e.g.
                             // <base> a3 a4.xml; uploadInOutBillInfoAgain cuts at the first space-a
                             // to get back <base>.xml.
-                            string _filepathNew = filepathNew.Substring(0, filepathNew.LastIndexOf(".xml")) + " a" + (Convert.ToInt16(dt.Rows[i]["CurrentRequstTime"]) + 1) + ".xml";
+                            string _filepathNew = filepathNew.Substring(0, filepathNew.LastIndexOf(".xml")) + " a" + (currentRequstTime + 1) + ".xml";
                             // An existing copy with the same name is reused rather than copied
                             // again.
                             if (!File.Exists(_filepathNew))

@@ -156,7 +156,7 @@ namespace EVTARIA.Service.MultiMix.DataAccess
         {
             // Only succeeded uploads whose ProcessState is '0' or '1'; NULL ProcessState rows are
             // left out.
-            string sql= string.Format("select * from UploadBill where UploadState='succeed' and ProcessState in ('0','1')");
+            string sql= "select * from UploadBill where UploadState='succeed' and ProcessState in ('0','1')";
             return SqliteHelper.ExecuteDataTable(sql);
             }
         /// <summary>

@@ -51,7 +51,7 @@ namespace EVTARIA.Service.MultiMix.DataAccess
         {
             // Only the first Definition row is read. No rows gives an empty Definition rather than
             // null.
-            string sql = string.Format("SELECT * FROM Definition");
+            string sql = "SELECT * FROM Definition";
 
             DataTable dt = SqliteHelper.ExecuteDataTable(sql);
             if (dt == null)

@@ -654,10 +654,10 @@ namespace EVTARIA.Service.MultiMix.Business
                             // one-row query, so the cache holds the platform's full record rather
                             // than the client's input; only the first returned item is used.
                             string entRet = queryMyEntPartnerList("{\"partnerName\": \"\",\"partnerCustomNo\": \"\",\"partnerCapitalName\": \"\",\"partnerSeqNo\": \""+ent["partnerSeqNo"].ToString()+"\",\"beginDate\": \"\",\"endDate\": \"\",\"curPage\": 1,\"pageSize\": 1,\"orderby\": \"\",\"orderType\": 1}");
-                            JObject entRetOj = (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(entRet);
-                            if (entRetOj["retCode"].ToString() == "1000")
+                            JObject entRetObj = (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(entRet);
+                            if (entRetObj["retCode"].ToString() == "1000")
                             {
-                                List<JObject> lists = Newtonsoft.Json.JsonConvert.DeserializeObject<List<JObject>>(entRetOj["retObj"]["entPartnerList"].ToString());
+                                List<JObject> lists = Newtonsoft.Json.JsonConvert.DeserializeObject<List<JObject>>(entRetObj["retObj"]["entPartnerList"].ToString());
                                 EntPartner apart = Newtonsoft.Json.JsonConvert.DeserializeObject<EntPartner>(lists[0].ToString());
                                 entPartners.Add(apart);
                             }

@@ -6,9 +6,9 @@ namespace EVTARIA.Service.MultiMix.Server.Model
 
         public string retDetail { get; set; }
 
-        //
-        // 摘要:
-        //     返回数据内容
+        /// <summary>
+        /// 返回数据内容
+        /// </summary>
         public string retMessage { get; set; }
 
         public string retObj { get; set; }
